@@ -1,0 +1,9 @@
+namespace Selrefen.Common
+{
+    public enum Authors
+    {
+        Unknown,
+        NateObnolia,
+        EmilyObnolia
+    }
+}

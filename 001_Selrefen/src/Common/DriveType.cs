@@ -1,0 +1,15 @@
+using Win32;
+
+namespace Selrefen.Common
+{
+    public enum DriveType
+    {
+        Unknown,
+        NoRoot,
+        Removable,
+        LocalDisk,
+        Network,
+        CD,
+        RamDrive
+    }
+}

@@ -1,0 +1,4 @@
+namespace Selrefen.Common
+{
+    public delegate void ErrorEventHandler(object sender, ErrorEventArgs e);
+}

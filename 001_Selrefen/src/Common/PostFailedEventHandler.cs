@@ -1,0 +1,4 @@
+namespace Selrefen.Common
+{
+    public delegate void PostFailedEventHandler(object sender, PostFailedEventArgs e);
+}

@@ -1,0 +1,4 @@
+namespace Selrefen.Common
+{
+    public delegate void PostProgressEventHandler(object sender, PostProgressEventArgs e);
+}

@@ -1,0 +1,4 @@
+namespace Selrefen.Common
+{
+    public delegate void PostResponseEventHandler(object sender, PostResponseEventArgs e);
+}

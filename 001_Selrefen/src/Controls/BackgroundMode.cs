@@ -1,0 +1,9 @@
+namespace Selrefen.Controls
+{
+    public enum BackgroundMode
+    {
+        Transparent,
+        Opaque,
+        PartiallyTransparent
+    }
+}

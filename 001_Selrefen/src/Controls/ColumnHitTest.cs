@@ -1,0 +1,10 @@
+namespace Selrefen.Controls
+{
+    public enum ColumnHitTest
+    {
+        Nowhere,
+        Column,
+        ResizeLeft,
+        ResizeRight
+    }
+}

@@ -1,0 +1,4 @@
+namespace Selrefen.Controls
+{
+    public delegate void DateEventHandler(object sender, DateEventArgs e);
+}

@@ -1,0 +1,4 @@
+namespace Selrefen.Controls
+{
+    public delegate void DateQueryEventHandler(object sender, DateQueryEventArgs e);
+}

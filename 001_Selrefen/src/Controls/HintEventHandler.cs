@@ -1,0 +1,4 @@
+namespace Selrefen.Controls
+{
+    public delegate void HintEventHandler(object sender, HintEventArgs e);
+}

@@ -1,0 +1,7 @@
+namespace Selrefen.Controls
+{
+    public interface IAfterApplyColorSettings
+    {
+        void AfterApplyColorSettings(ColorSettings c);
+    }
+}

@@ -1,0 +1,7 @@
+namespace Selrefen.Controls
+{
+    public interface IApplyColorSettings
+    {
+        void ApplyColorSettings(ColorSettings c);
+    }
+}

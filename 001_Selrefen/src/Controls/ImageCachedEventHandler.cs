@@ -1,0 +1,4 @@
+namespace Selrefen.Controls
+{
+    public delegate void ImageCachedEventHandler(object sender, ImageCachedEventArgs e);
+}

@@ -1,0 +1,4 @@
+namespace Selrefen.Controls
+{
+    public delegate void ImageItemCancelEventHandler(object sender, ImageItemCancelEventArgs e);
+}

@@ -1,0 +1,4 @@
+namespace Selrefen.Controls
+{
+    public delegate void ImageItemEventHandler(object sender, ImageItemEventArgs e);
+}

@@ -1,0 +1,3 @@
+namespace Selrefen.Controls {
+    public delegate void ListItemCompareEventHandler(object sender, ListItemCompareEventArgs e);
+}

@@ -1,0 +1,3 @@
+namespace Selrefen.Controls {
+    public delegate void ListItemEventHandler(object sender, ListItemEventArgs e);
+}

@@ -1,0 +1,4 @@
+namespace Selrefen.Controls
+{
+    public delegate void PaintImageEventHandler(object sender, PaintImageEventArgs e);
+}

@@ -1,0 +1,4 @@
+namespace Selrefen.Controls
+{
+    public delegate void PaintItemEventHandler(object sender, PaintItemEventArgs e);
+}

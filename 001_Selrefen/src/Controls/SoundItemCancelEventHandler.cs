@@ -1,0 +1,4 @@
+namespace Selrefen.Controls
+{
+    public delegate void SoundItemCancelEventHandler(object sender, SoundItemCancelEventArgs e);
+}

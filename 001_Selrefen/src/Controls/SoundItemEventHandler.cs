@@ -1,0 +1,4 @@
+namespace Selrefen.Controls
+{
+    public delegate void SoundItemEventHandler(object sender, SoundItemEventArgs e);
+}

@@ -1,0 +1,3 @@
+namespace Selrefen.Controls {
+    public delegate void TextChangingEventHandler(object sender, TextChangingEventArgs e);
+}

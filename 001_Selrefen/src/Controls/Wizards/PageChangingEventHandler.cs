@@ -1,0 +1,4 @@
+namespace Selrefen.Controls.Wizards
+{
+    public delegate void PageChangingEventHandler(object sender, PageChangingEventArgs e);
+}

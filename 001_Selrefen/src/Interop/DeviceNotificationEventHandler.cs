@@ -1,0 +1,3 @@
+namespace Selrefen.Interop {
+    public delegate void DeviceNotificationEventHandler(object sender, DeviceNotificationEventArgs e);
+}

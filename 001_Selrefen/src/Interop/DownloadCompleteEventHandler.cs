@@ -1,0 +1,3 @@
+namespace Selrefen.Interop {
+    public delegate void DownloadCompleteEventHandler(object sender, DownloadCompleteEventArgs e);
+}

@@ -1,0 +1,3 @@
+namespace Selrefen.Interop {
+    public delegate void DownloadErrorEventHandler(object sender, DownloadErrorEventArgs e);
+}

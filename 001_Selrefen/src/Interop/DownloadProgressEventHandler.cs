@@ -1,0 +1,4 @@
+namespace Selrefen.Interop
+{
+    public delegate void DownloadProgressEventHandler(object sender, DownloadProgressEventArgs e);
+}

@@ -1,0 +1,4 @@
+namespace Selrefen.Notifications {
+    public delegate void ActionClickEventHandler(object sender, ActionClickEventArgs e);
+
+}

@@ -1,0 +1,3 @@
+namespace Selrefen.Notifications {
+    public delegate void DismissedEventHandler(object sender, DismissedEventArgs e);
+}

@@ -1,0 +1,5 @@
+namespace Selrefen.Notifications {
+    public enum EmailAttachmentType {
+        None, Image, Video
+    }
+}

@@ -1,0 +1,3 @@
+namespace Selrefen.Objects {
+    public delegate void ShouldSerializeEventHandler(object sender, ShouldSerializeEventArgs e);
+}

@@ -1,0 +1,4 @@
+namespace Selrefen.Sockets
+{
+    public delegate void ConnectionChangedEventHandler(object sender, ConnectionChangedEventArgs e);
+}

@@ -1,0 +1,4 @@
+namespace Selrefen.Sockets
+{
+    public delegate void ConnectionClosedEventHandler(object sender, ConnectionClosedEventArgs e);
+}

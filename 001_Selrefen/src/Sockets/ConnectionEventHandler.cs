@@ -1,0 +1,4 @@
+namespace Selrefen.Sockets
+{
+    public delegate void ConnectionEventHandler(object sender, ConnectionEventArgs e);
+}

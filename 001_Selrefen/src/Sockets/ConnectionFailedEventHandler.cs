@@ -1,0 +1,4 @@
+namespace Selrefen.Sockets
+{
+    public delegate void ConnectionFailedEventHandler(object sender, ConnectionFailedEventArgs e);
+}

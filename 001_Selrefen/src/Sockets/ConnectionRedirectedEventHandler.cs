@@ -1,0 +1,4 @@
+namespace Selrefen.Sockets
+{
+    public delegate void ConnectionRedirectedEventHandler(object sender, ConnectionRedirectedEventArgs e);
+}

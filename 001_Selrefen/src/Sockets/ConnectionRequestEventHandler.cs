@@ -1,0 +1,4 @@
+namespace Selrefen.Sockets
+{
+    public delegate void ConnectionRequestEventHandler(object sender, ConnectionRequestEventArgs e);
+}

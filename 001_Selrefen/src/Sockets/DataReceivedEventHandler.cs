@@ -1,0 +1,4 @@
+namespace Selrefen.Sockets
+{
+    public delegate void DataReceivedEventHandler(object sender, DataReceivedEventArgs e);
+}

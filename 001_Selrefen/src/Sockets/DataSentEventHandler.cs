@@ -1,0 +1,4 @@
+namespace Selrefen.Sockets
+{
+    public delegate void DataSentEventHandler(object sender, DataSentEventArgs e);
+}

@@ -1,0 +1,3 @@
+namespace Selrefen.Sockets {
+    public delegate void MessageReceivedEventHandler(object sender, MessageReceivedEventArgs e);
+}

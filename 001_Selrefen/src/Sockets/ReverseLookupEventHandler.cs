@@ -1,0 +1,4 @@
+namespace Selrefen.Sockets
+{
+    public delegate void ReverseLookupEventHandler(object sender, ReverseLookupEventArgs e);
+}
