@@ -360,7 +360,7 @@ namespace Garrilin.Remote
 		private void OnConnectionChanged(Object sender, ConnectionChangedEventArgs e)
 		{
 			// A drop in the default, Disconnected or ManualDisconnect state is expected and
-			// ignored; any other drop is reported and a retry is scheduled.
+			// ignored; any other drop is reported and, with AutoReconnect on, a retry is scheduled.
 			if(!e.Connected)
 			{
 				switch(_State)
@@ -374,7 +374,7 @@ namespace Garrilin.Remote
 					default:
 					{
 						UpdateStatus(ConnectionState.Disconnected, "Disconnected from {0}.", _Host);
-						_ConnectionTimer.Enabled = true;
+						_ConnectionTimer.Enabled = _AutoReconnect;
 						break;
 					}
 				}
@@ -415,13 +415,13 @@ namespace Garrilin.Remote
 		{
 			switch(e.Message.MessageType)
 			{
-				case MessageType.ServerShutdown:
+				case MessageType.Shutdown:
 				{
 					UpdateStatus(ConnectionState.Disconnected, "Garrilin server {0} has been shut down", _Host);
 					_ConnectionTimer.Enabled = _AutoReconnect;
 					break;
 				}
-				case MessageType.ForcedDisconnect:
+				case MessageType.Disconnect:
 				{
 					UpdateStatus(ConnectionState.Disconnected, "The administrator of {0} forced you to disconnect.", _Host);
 					// Going through the property also stops the timer, so no retry follows until
@@ -460,8 +460,10 @@ namespace Garrilin.Remote
 			{
 				CameraFrameMessage msg = e.Data as CameraFrameMessage;
 				// The camera is looked up by ID in the table filled by camera information
-				// messages; a frame for an ID not yet seen is passed on with a null camera.
-				_Owner.OnCameraFrame(this, new CameraFrameEventArgs((CameraDevice)_Cameras[msg.CameraID], msg.State, msg.LocalTime, msg.Frame, msg.CanView));
+				// messages; a frame for an ID not yet seen is dropped.
+				CameraDevice camera = (CameraDevice)_Cameras[msg.CameraID];
+				if(camera != null)
+					_Owner.OnCameraFrame(this, new CameraFrameEventArgs(camera, msg.State, msg.LocalTime, msg.Frame, msg.CanView));
 			}
 			else if(e.Data is ContactInfoMessage)
 			{

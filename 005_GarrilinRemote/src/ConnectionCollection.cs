@@ -23,7 +23,7 @@ namespace Garrilin.Remote
 			if(LoginForm.ShowDialog(null, ref host, ref userName, ref password) == false)
 				return null;
 
-			return Add(host, userName, password, true);
+			return Add(host, userName, Selrefen.Common.Utils.EncryptedPassword(password), true);
 		}
 			
 		public Connection Add(string host, string userName, string password, bool autoConnect)

@@ -9,12 +9,7 @@
 using System;
 
 using Selrefen.Common;
-using Selrefen.Common.Types;
-using Selrefen.Common.IO;
-using Selrefen.Net;
-using Selrefen.Authentication;
 using Selrefen.Notifications;
-using Selrefen.Transform;
 
 namespace Garrilin.Remote
 {

@@ -5,7 +5,7 @@ using System.Windows.Forms;
 
 using Selrefen.Controls;
 using Selrefen.Images;
-using Startup;
+using static Garrilin.Remote.Startup;
 
 namespace Garrilin.Remote
 {

@@ -3,7 +3,7 @@ using System.Drawing;
 using System.Collections;
 using System.ComponentModel;
 using System.Windows.Forms;
-using Garrilin.Remote.Startup;
+using static Garrilin.Remote.Startup;
 using Selrefen.Common;
 using Selrefen.Controls;
 using Selrefen.Images;

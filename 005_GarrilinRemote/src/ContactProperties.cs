@@ -434,8 +434,8 @@ namespace Garrilin.Remote
 						noUserPanel.Visible = isGuest;
 						infoPanel.Visible = !isGuest;
 					
-						plainText.Checked = (_Account.Attachment == EmailAttachmentType.Nothing);
-						attachImages.Checked = (_Account.Attachment == EmailAttachmentType.Images);
+						plainText.Checked = (_Account.Attachment == EmailAttachmentType.None);
+						attachImages.Checked = (_Account.Attachment == EmailAttachmentType.Image);
 						attachVideo.Checked = (_Account.Attachment == EmailAttachmentType.Video);
 
 						// A stored limit of 0 means no limit, which is the slider's last position.
@@ -535,11 +535,11 @@ namespace Garrilin.Remote
 			}
 			else if(attachImages.Checked)
 			{
-				_Account.Attachment = EmailAttachmentType.Images;
+				_Account.Attachment = EmailAttachmentType.Image;
 			}
 			else
 			{
-				_Account.Attachment = EmailAttachmentType.Nothing;
+				_Account.Attachment = EmailAttachmentType.None;
 			}
 
 			_Account.CellPhone = cellPhone.Text;

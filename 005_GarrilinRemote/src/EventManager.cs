@@ -187,16 +187,16 @@ namespace Garrilin.Remote
 
 			switch(cam.State)
 			{
-				case CameraConnectionState.Sick:
-				case CameraConnectionState.NotConnected:
+				case CameraConnectionState.ManualActive:
+				case CameraConnectionState.ManualInactive:
 					item.Image = _ClockNo;
 					break;
 
-				case CameraConnectionState.Normal:
+				case CameraConnectionState.ScheduledActive:
 					item.Image = _Clock;
 					break;
 
-				case CameraConnectionState.Rebooting:
+				case CameraConnectionState.ScheduledInactive:
 					item.Image = _ClockZ;
 					break;
 

@@ -91,7 +91,7 @@ namespace Garrilin.Remote
             set { _State = value; }
         }
 
-        public bool IsConnected { get { return _State != Notifications.CameraConnectionState.Idle; } }
+        public bool IsConnected { get { return _State != Notifications.CameraConnectionState.Removed; } }
 
         public string ScheduleText
         {

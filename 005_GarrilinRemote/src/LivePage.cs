@@ -340,7 +340,7 @@ namespace Garrilin.Remote
 				return;
 			}
 
-			if ( selector.SelectedDevice.State == CameraConnectionState.NotMonitoring )
+			if ( selector.SelectedDevice.State == CameraConnectionState.ManualInactive )
 			{
 				timestamp.Text = "";
 				Frame = NotMonitoring;
@@ -369,7 +369,7 @@ namespace Garrilin.Remote
 		{
 			// Update camera.
 			selector.UpdateCamera( e.Camera );
-			if ( e.Camera.State == CameraConnectionState.Deleted )
+			if ( e.Camera.State == CameraConnectionState.Removed )
 			{
 				selector.RemoveCamera( e.Camera );
 			}

@@ -84,7 +84,8 @@ namespace Garrilin.Remote
 				_ConnectionManager = new ConnectionManager();
 				_ConnectionManager.StatusChanged += new EventHandler(OnConnectionStatusChanged);
 				OnConnectionStatusChanged(null, EventArgs.Empty);
-				ShowMainForm();
+				if(ParseArgs(args) != StartupMode.StartHidden)
+					ShowMainForm();
 				NotificationForm.Dismissed += new DismissedEventHandler(NotificationForm_Dismissed);
 				string localPath = Path.GetDirectoryName(new Uri(GetType().Assembly.CodeBase).LocalPath);
 				_CanUpdateRemote = !File.Exists(Path.Combine(localPath, "Garrilin.exe"));

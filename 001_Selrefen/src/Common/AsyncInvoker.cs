@@ -16,9 +16,6 @@ namespace Selrefen.Common
 
 			AsyncInvoker _Owner;
 
-			[System.Runtime.InteropServices.DllImport("user32.dll")]
-			static extern bool PostMessage(IntPtr hwnd, int msg, int wparam, int lparam);
-			
 			/// <summary>
 			/// Constructs a new invoker window to send async methods.
 			/// </summary>
@@ -48,7 +45,7 @@ namespace Selrefen.Common
 			/// </summary>
 			public void SetSignal()
 			{
-				PostMessage(this.Handle, Invoke_Message, 0, 0);
+				Win32.Api.PostMessage(this.Handle, Invoke_Message, 0, 0);
 			}
 			
 			/// <summary>
@@ -143,7 +140,12 @@ namespace Selrefen.Common
 		public void Dispose()
 		{
 			if (_Invoker != null)
-				_Invoker.DestroyHandle();
+			{
+				// Detach the window, then destroy it by its handle: under Mono, DestroyHandle fails for a window that belongs to no control.
+				IntPtr handle = _Invoker.Handle;
+				_Invoker.ReleaseHandle();
+				Win32.Api.DestroyWindow(handle);
+			}
 		}
 	}
 }

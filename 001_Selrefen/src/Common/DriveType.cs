@@ -10,6 +10,7 @@ namespace Selrefen.Common
         LocalDisk,
         Network,
         CD,
-        RamDrive
+        RamDrive,
+        Fixed = LocalDisk
     }
 }

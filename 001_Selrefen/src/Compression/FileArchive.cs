@@ -66,14 +66,14 @@ namespace Selrefen.Compression
 				AddFile(fileName);
 		}
 		/// <summary>
-		/// Ensures that the passed in path ends in a trailing backslash.
+		/// Ensures that the passed in path ends in a trailing directory separator (a backslash on Windows).
 		/// </summary>
 		public static string EnsureTrailingBackslash(string path)
 		{
 			if (path == null || path == "")
-				return "\\";
-			if (path[path.Length - 1] != '\\')
-				return path + '\\';
+				return Path.DirectorySeparatorChar.ToString();
+			if (path[path.Length - 1] != Path.DirectorySeparatorChar)
+				return path + Path.DirectorySeparatorChar;
 			return path;
 		}
 		/// <summary>
@@ -90,7 +90,7 @@ namespace Selrefen.Compression
 			rootPath = EnsureTrailingBackslash(rootPath);
 			System.Uri r = new Uri(rootPath);
 			System.Uri abs = new Uri(absolutePath);
-			return r.MakeRelativeUri(abs).ToString().Replace('/', '\\');
+			return Uri.UnescapeDataString(r.MakeRelativeUri(abs).ToString()).Replace('/', '\\');
 		}
 		/// <summary>
 		/// The number of files in this archive.
@@ -213,10 +213,13 @@ namespace Selrefen.Compression
 				return false;
 			try
 			{
-				// Check the magic header, see if it is valid.
+				// Check the magic header at the start of the compressed data, see if it is valid.
 				using (System.IO.FileStream fs = System.IO.File.OpenRead(sourceFileName))
-				using (BinaryReader br = new BinaryReader(fs, Encoding.Unicode))
+				using (MemoryStream header = new MemoryStream())
+				using (BinaryReader br = new BinaryReader(header, Encoding.Unicode))
 				{
+					Decode(fs, header, 4);
+					header.Position = 0;
 					uint magic = br.ReadUInt32();
 					if (magic != Magic)
 						return false;
@@ -260,6 +263,7 @@ namespace Selrefen.Compression
 							// Remove leading relative paths (..\)
 							while (relativeFileName.IndexOf("..\\") == 0)
 								relativeFileName = relativeFileName.Substring(3, relativeFileName.Length - 3);
+							relativeFileName = relativeFileName.Replace('\\', Path.DirectorySeparatorChar);
 							string fileName = Path.Combine(destinationPath, relativeFileName);
 							// Entries that resolve outside of the destination folder are read past, but not written.
 							bool insideRoot = Path.GetFullPath(fileName).StartsWith(rootFullPath, StringComparison.OrdinalIgnoreCase);
@@ -302,7 +306,7 @@ namespace Selrefen.Compression
 					Decode(input, output);
 			}
 		}
-		private static void Decode(Stream sourceStream, Stream destStream)
+		private static void Decode(Stream sourceStream, Stream destStream, long maxSize = long.MaxValue)
 		{
 			Byte[] properties = new Byte[5];
 			if (sourceStream.Read(properties, 0, 5) != 5)
@@ -318,7 +322,7 @@ namespace Selrefen.Compression
 				outSize |= ((long)(byte)v) << (8 * i);
 			}
 			long compressedSize = sourceStream.Length - sourceStream.Position;
-			decoder.Code(sourceStream, destStream, compressedSize, outSize, null);
+			decoder.Code(sourceStream, destStream, compressedSize, Math.Min(outSize, maxSize), null);
 		}
 	}
 }

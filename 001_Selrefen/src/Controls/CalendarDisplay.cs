@@ -4,7 +4,7 @@ using System.Drawing;
 using System.Drawing.Drawing2D;
 using System.Windows.Forms;
 using Selrefen.Common;
-using Selrefen.Win32;
+using Api = Win32.Api;
 
 namespace Selrefen.Controls
 {

@@ -276,7 +276,8 @@ namespace Selrefen.Controls
 			switch ( (Win32.Message) m.Msg )
 			{
 				case Win32.Message.WM_PAINT:
-					HandlePaint( m );
+					// WM_PAINT carries no device context; Mono leaves the previous message's WParam in it.
+					HandlePaint( Message.Create( m.HWnd, m.Msg, IntPtr.Zero, m.LParam ) );
 					m.Result = IntPtr.Zero;
 					break;
 				case Win32.Message.WM_ERASEBKGND:

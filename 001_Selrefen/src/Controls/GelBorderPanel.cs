@@ -12,7 +12,7 @@ namespace Selrefen.Controls
 	[Author(Authors.NateObnolia)]
 	[CreationDate("9/20/2004")]
 	[
-	System.ComponentModel.Designer(typeof(System.Windows.Forms.Design.UserControlDocumentDesigner), typeof(System.ComponentModel.Design.IRootDesigner)), 
+	System.ComponentModel.Designer("System.Windows.Forms.Design.UserControlDocumentDesigner, System.Design, Version=1.0.5000.0, Culture=neutral, PublicKeyToken=b03f5f7f11d50a3a", typeof(System.ComponentModel.Design.IRootDesigner)), 
 	System.ComponentModel.Designer(typeof(System.Windows.Forms.Design.ParentControlDesigner))
 	]
 	public class GelBorderPanel : ContainerControlBase

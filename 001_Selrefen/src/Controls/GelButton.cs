@@ -387,7 +387,7 @@ namespace Selrefen.Controls
 
             // Figure out what we are.            
             _Painter.State = Enabled
-                           ? ((_Highlighted ? GelState.Hot : GelState.Normal)
+                           ? ((_Highlighted ? GelState.Hovered : GelState.Normal)
                              | ((_Down || _Pushed) ? GelState.Pushed : GelState.Normal))
                            : GelState.Disabled;
             

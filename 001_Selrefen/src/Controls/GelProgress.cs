@@ -88,7 +88,7 @@ namespace Selrefen.Controls
 
 		private RectangleF ButtonRect
 		{
-			get { return new RectangleF( 0, 0, this.ButtonScale*_Value, this.Height ); }
+			get { return new RectangleF( 0, 0, this.ButtonScale*(_Value - _Minimum), this.Height ); }
 		}
 
 		private float ButtonScale

@@ -162,11 +162,19 @@ namespace Selrefen.Controls {
 
 		/// <summary>
 		/// Handles removal through CollectionBase's IList members, doing the same work as Remove.
+		/// It runs once the row has left the list, as Remove's work does.
 		/// </summary>
 		protected override void OnRemove(int index, object value) {
-			ListItem item = (ListItem)value;
-			bool wasFocused = item == _Owner.FocusedItem;
+			_RemovingFocused = value == _Owner.FocusedItem;
 			base.OnRemove(index, value);
+		}
+
+		private bool _RemovingFocused;
+
+		protected override void OnRemoveComplete(int index, object value) {
+			ListItem item = (ListItem)value;
+			bool wasFocused = _RemovingFocused;
+			base.OnRemoveComplete(index, value);
 			for (int i = item.Order; i < InnerList.Count; i++) {
 				this[i].Order = i;
 			}
@@ -224,6 +232,9 @@ namespace Selrefen.Controls {
 			ListItem item = selectedIndex >= 0 && selectedIndex < InnerList.Count ? this[selectedIndex] : null;
 
 			InnerList.Sort(this);
+			for (int i = 0; i < InnerList.Count; i++) {
+				this[i].Order = i;
+			}
 			
 			if (item != null) {
 				_Owner.UpdateSelectedIndex(IndexOf(item));

@@ -7,6 +7,7 @@ namespace Selrefen.Notifications
         ManualActive = 1,
         ManualInactive = 2,
         ScheduledActive = 3,
-        ScheduledInactive = 4
+        ScheduledInactive = 4,
+        Connecting = 5
     }
 }

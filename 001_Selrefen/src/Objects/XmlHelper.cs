@@ -469,8 +469,10 @@ namespace Selrefen.Objects
 			{
 				doc.Load(stream);
 			}
-			catch(XmlException)
+			catch(XmlException e)
 			{
+				using(Log log = Log.Open("Errors"))
+					log.WriteLine("Could not read objects: {0}", e.Message);
 				return unresolvedObjects;
 			}
 

@@ -23,19 +23,6 @@ namespace Selrefen.Sockets
 	[Author(Authors.NateObnolia)]
 	public class ClientConnection : IDisposable
 	{
-		private class TcpClientSocket : TcpClient
-		{
-			public TcpClientSocket()
-			{
-			}
-			public Socket Socket
-			{
-				get
-				{
-					return this.Client;
-				}
-			}
-		}
 		private delegate void InternalConnectionChanged(ConnectionChangedEventArgs e);
 		private delegate void InternalConnectionFailed(ConnectionFailedEventArgs e);
 		private delegate void InternalDataReceived(DataReceivedEventArgs e);
@@ -397,6 +384,8 @@ namespace Selrefen.Sockets
 				if (message.MessageType == MessageType.Shutdown || message.MessageType == MessageType.Disconnect)
 				{
 					log.WriteLine("{0}: Server-side disconnect", _Endpoint);
+					_CloseConnection.Set();
+					_Connected = false;
 					return;
 				}
 				else

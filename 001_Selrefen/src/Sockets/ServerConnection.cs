@@ -287,6 +287,8 @@ namespace Selrefen.Sockets {
 
 			for (int i = sockets.Count - 1; i >= 0; --i) {
 				SocketWrapper sock = (SocketWrapper)sockets[i];
+				if (msg.Destination != null && msg.Destination != sock.Socket)
+					continue;
 				if (sock.State != SocketState.Authenticated) {
 					if (msg is AuthenticationRejectedMessageContents) {
 						CloseSocket(sock, msg);
@@ -355,7 +357,8 @@ namespace Selrefen.Sockets {
 								currSock.RemoteEndPoint);
 						}
 						CloseSocket(sock);
-						sockets.Remove(i);
+						sockets.RemoveAt(i);
+						continue;
 					}
 
 					BandwidthRegulator.EndReceive(received);
@@ -368,91 +371,95 @@ namespace Selrefen.Sockets {
 						}
 					}
 
-					MessageContents msg = MessageContents.ReadMessage(data, sock.DecodeKey);
-					if (msg == null) {
-						using (Log log = Log.Open("ServerNetwork")) {
-							log.WriteLine("{0}: WARNING: Corrupted message stream", currSock.RemoteEndPoint);
+					// a receive may hold part of a message, or several messages
+					sock.Received.Write(data, 0, received);
+					while (sock.State != SocketState.Disconnected && (data = sock.NextMessage()) != null) {
+						MessageContents msg = MessageContents.ReadMessage(data, sock.DecodeKey);
+						if (msg == null) {
+							using (Log log = Log.Open("ServerNetwork")) {
+								log.WriteLine("{0}: WARNING: Corrupted message stream", currSock.RemoteEndPoint);
+							}
 						}
-					}
-					else {
-						switch (msg.MessageType)
-						{
-							case MessageType.Authenticate:
-								if (sock.State != SocketState.KeysExchanged) {
+						else {
+							switch (msg.MessageType)
+							{
+								case MessageType.Authenticate:
+									if (sock.State != SocketState.KeysExchanged) {
+										using (Log log = Log.Open("ServerNetwork")) {
+											log.WriteLine("{0}: ERROR: attempted authentication too early", currSock.RemoteEndPoint);
+										}
+										CloseSocket(sock, null);
+										sockets.RemoveAt(i);
+									}
+									else {
+										sock.LastPing = System.DateTime.Now;
+										AuthenticationMessageContents auth = msg as AuthenticationMessageContents;
+										sock.Username = auth.UserName;
+										ConnectionRequestEventArgs args = new ConnectionRequestEventArgs(currSock, auth.UserName, auth.Password);
+										_Invoker.AsyncInvoke(new InternalConnectionRequest(OnConnectionRequest), args);
+									}
+									break;
+								case MessageType.Disconnect:
+									sock.LastPing = System.DateTime.Now;
 									using (Log log = Log.Open("ServerNetwork")) {
-										log.WriteLine("{0}: ERROR: attempted authentication too early", currSock.RemoteEndPoint);
+										log.WriteLine("{0}: Disconnected", currSock.RemoteEndPoint);
 									}
 									CloseSocket(sock, null);
 									sockets.RemoveAt(i);
-								}
-								else {
-									sock.LastPing = System.DateTime.Now;
-									AuthenticationMessageContents auth = msg as AuthenticationMessageContents;
-									sock.Username = auth.UserName;
-									ConnectionRequestEventArgs args = new ConnectionRequestEventArgs(currSock, auth.UserName, auth.Password);
-									_Invoker.AsyncInvoke(new InternalConnectionRequest(OnConnectionRequest), args);
-								}
-								break;
-							case MessageType.Disconnect:
-								sock.LastPing = System.DateTime.Now;
-								using (Log log = Log.Open("ServerNetwork")) {
-									log.WriteLine("{0}: Disconnected", currSock.RemoteEndPoint);
-								}
-								CloseSocket(sock, null);
-								sockets.RemoveAt(i);
-								break;
+									break;
 
-							case MessageType.Message:
-								using (Log log = Log.Open("ServerNetwork")) {
+								case MessageType.Message:
+									using (Log log = Log.Open("ServerNetwork")) {
+										switch (sock.State) {
+											case SocketState.Connected: // waiting for encryption key
+												sock.LastPing = System.DateTime.Now;
+												log.WriteLine("{0}=>{1}: Got encryption key", 
+													currSock.RemoteEndPoint, currSock.LocalEndPoint);
+												sock.DecodeKey = (msg as SecureDataMessageContents).Message;
+												log.WriteLine("{0}=>{1}: Sending encryption key", 
+													currSock.RemoteEndPoint, currSock.LocalEndPoint);
+												SecureDataMessageContents response = new SecureDataMessageContents(_EncodeKey);
+												SocketSend(currSock, response.GetBytes(sock.DecodeKey));
+												sock.State = SocketState.KeysExchanged;
+												break;
+											case SocketState.Authenticated:
+												// nothing yet
+												break;
+											default:
+												log.WriteLine("{0}: ERROR: Data received before connection authenticated", currSock.RemoteEndPoint);
+												CloseSocket(sock, null);
+												sockets.RemoveAt(i);
+												break;
+										}
+									}
+									break;
+								case MessageType.Data:
 									switch (sock.State) {
-										case SocketState.Connected: // waiting for encryption key
-											sock.LastPing = System.DateTime.Now;
-											log.WriteLine("{0}=>{1}: Got encryption key", 
-												currSock.RemoteEndPoint, currSock.LocalEndPoint);
-											sock.DecodeKey = (msg as SecureDataMessageContents).Message;
-											log.WriteLine("{0}=>{1}: Sending encryption key", 
-												currSock.RemoteEndPoint, currSock.LocalEndPoint);
-											SecureDataMessageContents response = new SecureDataMessageContents(_EncodeKey);
-											SocketSend(currSock, response.GetBytes(sock.DecodeKey));
-											sock.State = SocketState.KeysExchanged;
-											break;
 										case SocketState.Authenticated:
-											// nothing yet
+											sock.LastPing = System.DateTime.Now;
+											object obj = _DataMessages.AddMessage(endPoint, msg as DataMessageContents);
+											if (obj != null) {
+												_Invoker.AsyncInvoke(new InternalDataReceived(OnDataReceived),
+													new DataReceivedEventArgs(endPoint, obj));
+											}
 											break;
 										default:
-											log.WriteLine("{0}: ERROR: Data received before connection authenticated", currSock.RemoteEndPoint);
+											using (Log log = Log.Open("ServerNetwork")) {
+												log.WriteLine("{0}: ERROR: Data received before connection authenticated", currSock.RemoteEndPoint);
+											}
 											CloseSocket(sock, null);
 											sockets.RemoveAt(i);
 											break;
 									}
-								}
-								break;
-							case MessageType.Data:
-								switch (sock.State) {
-									case SocketState.Authenticated:
-										sock.LastPing = System.DateTime.Now;
-										object obj = _DataMessages.AddMessage(endPoint, msg as DataMessageContents);
-										if (obj != null) {
-											_Invoker.AsyncInvoke(new InternalDataReceived(OnDataReceived),
-												new DataReceivedEventArgs(endPoint, obj));
-										}
-										break;
-									default:
-										using (Log log = Log.Open("ServerNetwork")) {
-											log.WriteLine("{0}: ERROR: Data received before connection authenticated", currSock.RemoteEndPoint);
-										}
-										CloseSocket(sock, null);
-										sockets.RemoveAt(i);
-										break;
-								}
-								break;
-							case MessageType.Connected:
-								// nothing; don't expect this message (only sent, not received)
-								break;
+									break;
+								case MessageType.Connected:
+									// nothing; don't expect this message (only sent, not received)
+									break;
+							}
 						}
+						_Invoker.AsyncInvoke(new InternalMessageReceived(OnMessageReceived),
+							new MessageReceivedEventArgs(endPoint, msg));
 					}
-					_Invoker.AsyncInvoke(new InternalMessageReceived(OnMessageReceived),
-						new MessageReceivedEventArgs(endPoint, msg));
 				}
 				catch (Exception ex) {
 					using (Log log = Log.Open("ServerNetwork")) {
@@ -536,11 +543,24 @@ namespace Selrefen.Sockets {
 			public string Username;
 
 			public string DecodeKey = "Selrefen, LLC";
+			public MemoryStream Received = new MemoryStream();	// what has come in of a message not yet whole
 
 			public SocketWrapper(Socket sock) {
 				Socket = sock;
 				State = SocketState.Connected;
 				TimeOpened = System.DateTime.Now;
+			}
+
+			public byte[] NextMessage() {
+				int length = MessageContents.MessageLength(Received.GetBuffer(), (int)Received.Length);
+				if (length < 0)
+					return null;
+				byte[] all = Received.ToArray();
+				byte[] message = new byte[length];
+				Array.Copy(all, message, length);
+				Received = new MemoryStream();
+				Received.Write(all, length, all.Length - length);
+				return message;
 			}
 		}
 		

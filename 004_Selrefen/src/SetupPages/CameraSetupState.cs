@@ -4,7 +4,7 @@ using Selrefen.Common;
 using Selrefen.Controls;
 using Selrefen.Garrilin;
 using Selrefen.ObjectData;
-using Selrefen.Wizards;
+using Selrefen.Controls.Wizards;
 
 namespace SetupPages
 {

@@ -10,16 +10,12 @@ namespace SetupPages {
 	using Selrefen.Common;
 	using Selrefen.Objects;
 	using Selrefen.ObjectData;
-	using Selrefen.WebCams.Manager;
 	using Selrefen.Garrilin;
-	using Selrefen.Garrilin.Startup;
-	using Selrefen.Garrilin.Trace;
-	using Selrefen.Garrilin.Data;
+	using static Selrefen.Garrilin.Startup;
 	using Selrefen.Controls;
 	using Selrefen.Controls.Wizards;
 	using Selrefen.Images;
 	using Selrefen.Sounds;
-	using Selrefen.WebCams;
 
 	[ Author( Authors.Seldaren )]
 	[ CreationDate( "10/29/2004" )]

@@ -30,15 +30,12 @@ namespace SetupPages
 
 	using Selrefen.Common;
 
-	using Selrefen.NetLib;
 
-	using Selrefen.NetLib.Cameras;
 
 	using Selrefen.Images;
 
 	using Selrefen.Sounds;
 
-	using Selrefen.IO;
 
 
 

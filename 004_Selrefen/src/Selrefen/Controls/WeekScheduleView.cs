@@ -12,8 +12,6 @@ namespace Selrefen.Controls{
 	using System.Drawing;
 	using System.Windows.Forms;
 	using Selrefen.Common;
-	using Selrefen.ObjectWork;
-	using Selrefen.Controls.Design;
 
 	/// <summary>
 	/// Summary description for WeekScheduleView.

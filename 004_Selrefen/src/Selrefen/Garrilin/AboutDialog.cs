@@ -452,6 +452,18 @@ namespace Selrefen.Garrilin
 			this.DialogResult = DialogResult.OK;
 		}
 
+        private void license_Click(object sender, System.EventArgs e)
+        {
+            string userName,email,regKey;
+            if (RegistrationDialog.Execute() == DialogResult.OK && RegistrationDialog.GetRegistrationInfo(out userName, out email, out regKey))
+            {
+                this.name.Text = userName;
+                this.email.Text = email;
+                this.license.Text = regKey;
+                this.license.Click -= new EventHandler(license_Click);
+            }
+        }
+
         /// <summary>
         /// Displays this dialog
         /// </summary>
@@ -478,6 +490,11 @@ namespace Selrefen.Garrilin
                     about.name.Text = userName;
                     about.email.Text = email;
                     about.license.Text = regKey;
+                }
+                else
+                {
+                    about.tips.SetHint(about.license, "Click to register Garrilin");
+                    about.license.Click += new EventHandler(about.license_Click);
                 }
 
                 about.ShowDialog();

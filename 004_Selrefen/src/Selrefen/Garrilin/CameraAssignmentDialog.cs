@@ -12,7 +12,6 @@ using System.Collections;
 using System.ComponentModel;
 using System.Drawing;
 using System.Windows.Forms;
-using Selrefen.Common.Collections;
 using Selrefen.Controls;
 using Selrefen.Controls.Wizards;
 using Selrefen.Images;

@@ -2,7 +2,6 @@ using System;
 
 using System.IO;
 
-using Selrefen.Logging;
 using Selrefen.ObjectData;
 
 namespace Selrefen.Garrilin

@@ -533,10 +533,10 @@ namespace Selrefen.Garrilin
 
             if (_TotalColumns > 1) {
                 ControlUtils.DrawImage(e.Graphics, new Rectangle(0, y, halfWidth, 24), _Left, null, -1,
-                    ContentAlignment.MiddleCenter, -1, false, false, false, ref rectangle);
+                    ContentAlignment.MiddleCenter, -1, false, false, false, out rectangle);
 
                 ControlUtils.DrawImage(e.Graphics, new Rectangle(halfWidth, y, halfWidth, 24), _Right, null, -1,
-                    ContentAlignment.MiddleCenter, -1, false, false, false, ref rectangle);
+                    ContentAlignment.MiddleCenter, -1, false, false, false, out rectangle);
             }
         }
 
@@ -808,7 +808,7 @@ namespace Selrefen.Garrilin
             string categoryName = tag.Description;
             string localImage = tag.ImageFileName;
 
-            if (CreateCategoryDialog.ShowDialog(ref categoryName, ref localImage, null, false, null) == DialogResult.OK) {
+            if (CreateCategoryDialog.ShowDialog(ref categoryName, ref localImage, new TextChangingEventHandler(OnValidateCategory), false, tag) == DialogResult.OK) {
                 tag.Description = categoryName;
                 button.Text = categoryName;
 

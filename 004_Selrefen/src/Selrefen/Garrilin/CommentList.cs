@@ -143,6 +143,7 @@ namespace Selrefen.Garrilin {
 			box.Anchor = AnchorStyles.Top | AnchorStyles.Left | AnchorStyles.Right;
 			box.TabIndex = this.Controls.Count + 1;
 			box.Text = cmt.Comment;
+			box.TextChanged += new EventHandler(OnNoteTextChanged);
 			box.Leave += new EventHandler(newComment_Leave);
 			box.Tag = cmt;
 			box.ContextMenu = stickyMenu;
@@ -188,6 +189,10 @@ namespace Selrefen.Garrilin {
 			if (tb.Text == "") {
 				this.RemoveBox(tb);
 			}
+		}
+
+		private void OnNoteTextChanged(object sender, EventArgs e) {
+			this.Changed();
 		}
 
 		private void OnNoteClose(object sender, EventArgs e) {

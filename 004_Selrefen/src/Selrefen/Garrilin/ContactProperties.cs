@@ -9,6 +9,7 @@ using Selrefen.Images;
 using Selrefen.Notifications;
 using Selrefen.ObjectData;
 using Selrefen.Objects;
+using EmailAttachment = Selrefen.Notifications.EmailAttachmentType;
 
 namespace Selrefen.Garrilin
 {
@@ -721,6 +722,11 @@ namespace Selrefen.Garrilin
 
         private void invite_Click(object sender, EventArgs e)
         {
+            bool passwordSet = _Account.IsPasswordSet;
+            if (!EnsurePassword(this, _Account))
+                return;
+            if (!passwordSet && UserPasswordChanged != null)
+                UserPasswordChanged(this, EventArgs.Empty);
             Startup.StartupMain.NotifyManager.SendInviteEmail(_Account);
         }
 

@@ -6,7 +6,7 @@ using Selrefen.Common;
 using Selrefen.Controls;
 using Selrefen.ObjectData;
 using Selrefen.Objects;
-using Win32=Selrefen.Win32;
+using Win32;
 
 namespace Selrefen.Garrilin
 {

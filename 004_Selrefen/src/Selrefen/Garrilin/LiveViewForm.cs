@@ -7,11 +7,10 @@ using System.Runtime.InteropServices;
 using System.Drawing.Imaging;
 using System.Windows.Forms;
 using Selrefen;
-using Selrefen.Startup;
+using static Selrefen.Garrilin.Startup;
 using Selrefen.Objects;
 using Selrefen.Controls;
 using Selrefen.Images;
-using Selrefen.ModuleManagement;
 using Selrefen.ObjectData;
 
 namespace Selrefen.Garrilin
@@ -326,7 +325,7 @@ namespace Selrefen.Garrilin
 
 		public	void Showing()
 		{
-			Selrefen.Garrilin.CameraManager cameraManager = Selrefen.Startup.StartupMain.CameraManager;
+			Selrefen.Garrilin.CameraManager cameraManager = Startup.StartupMain.CameraManager;
 
 			// Populate live selection
 			//
@@ -340,7 +339,7 @@ namespace Selrefen.Garrilin
 			cameraManager.CameraConnection += new CameraEventHandler(OnCameraConnection);
 			cameraManager.ActiveCameraChanged += new EventHandler(OnActiveCameraChanged);
 			cameraManager.ManualRecordingChanged += new EventHandler(OnManualRecordingChanged);
-			topMost.Pushed = Selrefen.Startup.StartupMain.Preferences.LiveViewPinned;
+			topMost.Pushed = Startup.StartupMain.Preferences.LiveViewPinned;
 			fourWay.Pushed = Startup.StartupMain.Preferences.LiveViewMulti;
 
 			PopulateViews();
@@ -366,7 +365,7 @@ namespace Selrefen.Garrilin
 
 		protected override void OnClosing(CancelEventArgs e)
 		{
-			Selrefen.Garrilin.CameraManager cameraManager = Selrefen.Startup.StartupMain.CameraManager;
+			Selrefen.Garrilin.CameraManager cameraManager = Startup.StartupMain.CameraManager;
 			foreach(FastImageBox liveView in _LiveViews)
 			{
 				cameraManager.RemovePreviewBox(liveView);
@@ -381,7 +380,7 @@ namespace Selrefen.Garrilin
 		private void cameraSelector_SelectedChanged(object sender, System.EventArgs e)
 		{
 			CameraDevice device = cameraSelector.SelectedDevice;
-			Selrefen.Startup.StartupMain.CameraManager.ActiveCamera = device;
+			Startup.StartupMain.CameraManager.ActiveCamera = device;
 
 			UpdateRecordingState(device);
 		}
@@ -765,13 +764,13 @@ namespace Selrefen.Garrilin
 		private void topMost_Click(object sender, System.EventArgs e)
 		{
 			this.TopMost = topMost.Pushed;
-			Selrefen.Startup.StartupMain.Preferences.LiveViewPinned = topMost.Pushed;
+			Startup.StartupMain.Preferences.LiveViewPinned = topMost.Pushed;
 			cameraSelector.Focus();
 		}
 
 		private void garrilinIcon_Click(object sender, System.EventArgs e)
 		{
-			Selrefen.Startup.StartupMain.ShowMainForm();
+			Startup.StartupMain.ShowMainForm();
 		}
 
 		private FastImageBox AddLiveView()
@@ -792,7 +791,7 @@ namespace Selrefen.Garrilin
 			this.clientPanel.SuspendLayout();
 			try
 			{
-				CameraManager cameraManager = Selrefen.Startup.StartupMain.CameraManager;
+				CameraManager cameraManager = Startup.StartupMain.CameraManager;
 
 				if(fourWay.Pushed)
 				{
@@ -873,7 +872,7 @@ namespace Selrefen.Garrilin
 
 		private void fourWay_Click(object sender, System.EventArgs e)
 		{
-			Selrefen.Startup.StartupMain.Preferences.LiveViewMulti = fourWay.Pushed;
+			Startup.StartupMain.Preferences.LiveViewMulti = fourWay.Pushed;
 			PopulateViews();
 		}
 
@@ -900,7 +899,7 @@ namespace Selrefen.Garrilin
 		private void UpdateRecordingState(CameraDevice device)
 		{
 			bool connected = device != null && device.IsConnected;
-			bool recording = connected && Selrefen.Startup.StartupMain.CameraManager.IsManualRecording(device);
+			bool recording = connected && Startup.StartupMain.CameraManager.IsManualRecording(device);
 			string text = recording ? "Stop\r\nRecording" : "Record\r\nNow";
 			if(device == cameraSelector.SelectedDevice)
 			{
@@ -918,13 +917,13 @@ namespace Selrefen.Garrilin
 
 			if(record.Pushed)
 			{
-				Selrefen.Startup.StartupMain.CameraManager.ManualStartRecording(device);
+				Startup.StartupMain.CameraManager.ManualStartRecording(device);
 				this.record.Text = "Stop\r\nRecording";
 			}
 			else
 			{
 				this.record.Text = "Record\r\nNow";
-				Selrefen.Startup.StartupMain.CameraManager.ManualStopRecording(device);
+				Startup.StartupMain.CameraManager.ManualStopRecording(device);
 			}
 		}
 

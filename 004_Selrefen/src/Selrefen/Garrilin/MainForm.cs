@@ -6,8 +6,8 @@ using System.Windows.Forms;
 using Microsoft.Win32;
 
 using Selrefen.Controls;
-using Selrefen.Garrilin.Preferences;
-using Selrefen.Garrilin.Startup;
+using static Selrefen.Garrilin.Preferences;
+using static Selrefen.Garrilin.Startup;
 using Selrefen.Images;
 
 namespace Selrefen.Garrilin {
@@ -238,7 +238,7 @@ namespace Selrefen.Garrilin {
         }
 
         private void Preferences_WebPublishingEnabledChanged (object sender, EventArgs e) {
-            statusPanel1.Publishing = ((Preferences.Preferences)sender).WebPublishingEnabled;
+            statusPanel1.Publishing = ((Preferences)sender).WebPublishingEnabled;
         }
     }
 }

@@ -12,7 +12,8 @@ using Selrefen.Controls;
 using Selrefen.Notifications;
 using Selrefen.ObjectData;
 using Selrefen.Objects;
-using Selrefen.Garrilin.Startup;
+using static Selrefen.Garrilin.Startup;
+using EmailAttachment = Selrefen.Notifications.EmailAttachmentType;
 
 using Win32;
 

@@ -11,7 +11,7 @@ using Selrefen.Controls;
 using Selrefen.Images;
 using Selrefen.ObjectData;
 using Selrefen.Objects;
-using Selrefen.Startup;
+using static Selrefen.Garrilin.Startup;
 
 #endregion
 
@@ -662,7 +662,7 @@ namespace Selrefen.Garrilin {
                 
                 CameraDevice device = cameraSelector1.SelectedDevice;
                 addForCamera.Enabled = (device != null);
-                selectedCamera.Text = (device == null) ? "No camera selected. " : string.Format("Schedules - {0}", device.Camera.Name);
+                this.selectedCamera.Text = (device == null) ? "No camera selected. " : string.Format("Schedules - {0}", device.Camera.Name);
 
                 UserAccount account = contactList2.SelectedAccount;
                 if (account == null) return;

@@ -55,6 +55,17 @@ namespace Selrefen.Garrilin
         }
 
         /// <summary>
+        /// The size a schedule is shown at.
+        /// </summary>
+        public static Size ImageSize
+        {
+            get
+            {
+                return new Size(71, 50);
+            }
+        }
+
+        /// <summary>
         /// Gets or sets the schedule to display.
         /// </summary>
         public UserNotificationSchedule Schedule

@@ -62,7 +62,7 @@ namespace Selrefen.Garrilin
         {
             try
             {
-                _File = MemoryMappedFile.Open(_Name, KernelNamespace.None, 0);
+                _File = MemoryMappedFile.Open(_Name, KernelNamespace.Default, 0);
             }
             catch (Exception ex)
             {
@@ -89,7 +89,7 @@ namespace Selrefen.Garrilin
 
         private IntPtr Offset(int offset)
         {
-            return new IntPtr(_File.Memory.ToInt32() + offset);
+            return new IntPtr(_File.Memory.ToInt64() + offset);
         }
 
         private bool EnsureOpen()
@@ -154,7 +154,7 @@ namespace Selrefen.Garrilin
                 IntPtr hdc = g.GetHdc();
                 try
                 {
-                    Api.SetBkMode(hdc, BkMode.OPAQUE);
+                    Api.SetBkMode(hdc, BkMode.Opaque);
                     Api.SetStretchBltMode(hdc, StretchMode.COLORONCOLOR);
 
                     int offset = Marshal.ReadInt32(Offset(Offset_Offset));

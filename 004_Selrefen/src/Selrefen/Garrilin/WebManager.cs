@@ -14,7 +14,7 @@ using Selrefen.Controls;
 using Selrefen.ObjectData;
 using Selrefen.Notifications;
 using Selrefen.Ftp;
-using Selrefen.Garrilin.Startup;
+using static Selrefen.Garrilin.Startup;
 
 namespace Selrefen.Garrilin {
 	[CreationDate("10/23/2005")]
@@ -172,10 +172,11 @@ namespace Selrefen.Garrilin {
 		}
 
 		/// <summary>
-		/// Restarts the uploader thread.
+		/// Restarts the uploader thread, which publishes every camera anew to the place now set.
 		/// </summary>
 		public void Restart() {
 			this.StopUploader();
+			this._CameraFrames.Clear();
 			this.StartUploader();
 		}
 

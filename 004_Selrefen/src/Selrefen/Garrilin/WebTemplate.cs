@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Drawing.Imaging;
 using Selrefen.Controls;
-using Selrefen.Garrilin.Preferences;
+using static Selrefen.Garrilin.Preferences;
 using Selrefen.Images;
 using Selrefen.Interop;
 using Selrefen.ObjectData;
@@ -80,7 +80,10 @@ namespace Selrefen.Garrilin
 		{
 			get
 			{
-			    return _TemplatePath ?? (_TemplatePath = System.IO.Path.Combine(InteropUtils.SharedDocuments, "Garrilin Templates"));
+				// The templates shared by all users, else those that come with the program.
+				if (_TemplatePath == null && !Directory.Exists(_TemplatePath = System.IO.Path.Combine(InteropUtils.SharedDocuments, "Garrilin Templates")))
+					_TemplatePath = Path.Combine(Path.GetDirectoryName(typeof(WebTemplate).Assembly.Location), "Garrilin Templates");
+				return _TemplatePath;
 			}
 		}
 

@@ -12,6 +12,7 @@ using System.Text.RegularExpressions;
 
 using Selrefen.Common;
 using Selrefen.Interop;
+using Selrefen.Sockets;
 
 namespace Selrefen.Mail
 {
@@ -411,6 +412,12 @@ namespace Selrefen.Mail
 			return SocketRead(output, sr);
 		}
 
+		// A body line that starts with "." gets a second one, so it cannot end the message early.
+		private static string DotStuff(string text)
+		{
+			return Regex.Replace(text, @"(?m)^\.", "..");
+		}
+
 		private static string ContentType(string fileName)
 		{
 			string extension = Path.GetExtension(fileName).ToLower();
@@ -480,6 +487,7 @@ namespace Selrefen.Mail
 						using (RegulatedNetworkStream ns = new RegulatedNetworkStream(tcpClient.GetStream()))
 						{
 							StreamWriter sw = new StreamWriter(ns);
+							sw.NewLine = "\r\n";
 							StreamReader sr = new StreamReader(ns);
 
 							SocketRead(log, sr);
@@ -619,7 +627,7 @@ namespace Selrefen.Mail
 							{
 								SocketSend(log, null, sw, "Content-Type: text/plain; charset=UTF-8; format=flowed");
 								SocketSend(log, null, sw, "Content-Transfer-Encoding: 8bit\r\n");
-								SocketSend(log, null, sw, mail.Body + "\r\n\r\n");
+								SocketSend(log, null, sw, DotStuff(mail.Body) + "\r\n\r\n");
 							}
 							else
 							{
@@ -633,18 +641,18 @@ namespace Selrefen.Mail
 									SocketSend(log, null, sw, "\r\n--" + mixedBoundary2);
 									SocketSend(log, null, sw, "Content-Type: text/plain; charset=UTF-8; format=flowed");
 									SocketSend(log, null, sw, "Content-Transfer-Encoding: 8bit\r\n");
-									SocketSend(log, null, sw, mail.Body + "\r\n\r\n");
+									SocketSend(log, null, sw, DotStuff(mail.Body) + "\r\n\r\n");
 									SocketSend(log, null, sw, "\r\n--" + mixedBoundary2);
 									SocketSend(log, null, sw, "Content-Type: text/html; charset=UTF-8");
 									SocketSend(log, null, sw, "Content-Transfer-Encoding: 8bit\r\n");
-									SocketSend(log, null, sw, mail.HTMLBody + "\r\n\r\n");
+									SocketSend(log, null, sw, DotStuff(mail.HTMLBody) + "\r\n\r\n");
 									SocketSend(log, null, sw, "\r\n--" + mixedBoundary2 + "--\r\n");
 								}
 								else
 								{
 									SocketSend(log, null, sw, "Content-Type: text/plain; charset=UTF-8; format=flowed");
 									SocketSend(log, null, sw, "Content-Transfer-Encoding: 8bit\r\n");
-									SocketSend(log, null, sw, mail.Body + "\r\n\r\n");
+									SocketSend(log, null, sw, DotStuff(mail.Body) + "\r\n\r\n");
 								}
 
 								foreach (Attachment a in mail._Attachments)

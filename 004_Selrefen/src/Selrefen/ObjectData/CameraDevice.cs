@@ -8,6 +8,7 @@ using System.Net;
 using Selrefen.Images;
 using Selrefen.Common;
 using Selrefen.Objects;
+using Selrefen.DirectShow;
 
 namespace Selrefen.ObjectData
 {

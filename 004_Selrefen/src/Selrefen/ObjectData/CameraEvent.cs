@@ -621,6 +621,6 @@ namespace Selrefen.ObjectData
 		#endregion
 		
 		private static EventStartTimeIndex _StartIndex;
-		private static string _EventBasePath = @"C:\VideoCapture\";
+		private static string _EventBasePath = Selrefen.Garrilin.Preferences.DefaultEventBasePath;
 	}
 }

@@ -172,7 +172,11 @@ namespace Selrefen.ObjectData
             {
                 if (value != _Schedule)
                 {
+                    if (_Schedule != null)
+                        _Schedule.Cameras.Remove(this);
                     _Schedule = value;
+                    if (_Schedule != null)
+                        _Schedule.Cameras.Add(this);
                     FieldChanged("_Schedule");
                     MonitorSchedule.PerformSchedulesChanged(this);
                 }

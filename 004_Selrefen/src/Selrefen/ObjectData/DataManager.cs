@@ -116,7 +116,7 @@ namespace Selrefen.ObjectData
 						device.DevicePath = parts[0];
 					}
 
-					if(device.WebCameraType == WebCameraType.None && Common.Utils.IsValidIPAddress(device.DevicePath))
+					if(device.WebCameraType == WebCameraType.Invalid && Common.Utils.IsValidIPAddress(device.DevicePath))
 						device.WebCameraType = WebCameraType.Format1;
 
 					if(device.IsWebCamera && device.DevicePath.IndexOf(':') < 0)
@@ -561,7 +561,7 @@ namespace Selrefen.ObjectData
 
 						string name = Path.Combine( path, fd.cFileName );
 
-						if ( !fileNames.ContainsKey( name ) )
+						if ( !fileNames.ContainsKey( Path.GetFullPath( name ) ) )
 						{
 							string thumb = Path.ChangeExtension( name, ".jpg" );
 							int cameraID;
@@ -655,7 +655,7 @@ namespace Selrefen.ObjectData
 								if(cameraEvent.EndTime <= cameraEvent.StartTime)
 									cameraEvent.EndTime = cameraEvent.StartTime.AddSeconds(1);
 							
-								fileNames[cameraEvent.VideoFileName] = cameraEvent;
+								fileNames[Path.GetFullPath(cameraEvent.VideoFileName)] = cameraEvent;
 
 								if(cameraDevice == null)
 									cameraDevice = cameraEvent.Camera;

@@ -1,10 +1,8 @@
 namespace Selrefen.ObjectData {
 	using System;
 
-	using Selrefen.Collections;
 	using Selrefen.Common;
 	using Selrefen.Objects;
-	using Selrefen.WebCams;
 
 	[ Author( Authors.Seldaren ) ]
 	[ CreationDate( "9/9/2004" ) ]

@@ -127,7 +127,7 @@ namespace Selrefen.ObjectData
    DayOfWeek day = date.DayOfWeek;
    TimeSpan time = date.TimeOfDay;
    foreach( ScheduleElement element in elements )
-    if ( element.Day == day && element.StartTime <= time && element.EndTime >= time )
+    if ( element.Day == day && element.StartTime <= time && ( element.EndTime >= time || element.EndTime.Ticks == 0 ) )
      return element;
    return null;
   }

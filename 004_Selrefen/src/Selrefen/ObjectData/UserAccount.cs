@@ -3,6 +3,7 @@ using System.Text;
 
 using Selrefen.Common;
 using Selrefen.Objects;
+using EmailAttachment = Selrefen.Notifications.EmailAttachmentType;
 
 namespace Selrefen.ObjectData {
   [Author(Authors.IanD)]

@@ -1,0 +1,11 @@
+/*
+ * Tells that a post failed.
+ */
+using System;
+
+namespace Selrefen.Common
+{
+	public class PostFailedEventArgs : EventArgs
+	{
+	}
+}

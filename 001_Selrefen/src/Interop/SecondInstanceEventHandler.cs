@@ -1,0 +1,4 @@
+namespace Selrefen.Interop
+{
+	public delegate void SecondInstanceEventHandler(object sender, SecondInstanceEventArgs e);
+}

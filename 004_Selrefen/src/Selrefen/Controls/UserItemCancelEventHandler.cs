@@ -1,0 +1,4 @@
+namespace Selrefen.Controls
+{
+	public delegate void UserItemCancelEventHandler(object sender, UserItemCancelEventArgs e);
+}

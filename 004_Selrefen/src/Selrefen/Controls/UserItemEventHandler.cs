@@ -1,0 +1,4 @@
+namespace Selrefen.Controls
+{
+	public delegate void UserItemEventHandler(object sender, UserItemEventArgs e);
+}

@@ -1,0 +1,4 @@
+namespace Selrefen.Mail
+{
+	public delegate void MailSentEventHandler(object sender, MailSentEventArgs e);
+}

@@ -1,0 +1,4 @@
+namespace Selrefen.ObjectData
+{
+	public delegate void EventLoadEventHandler(object sender, EventLoadEventArgs e);
+}
