@@ -43,8 +43,11 @@ namespace ErrorReporting
 		private HttpWebRequest _Request;
 		private bool _Cancelled;
 
+		private static string _ReportUrl;
+
 		public static string ReportUrl {
-			get { return ConfigurationManager.AppSettings["ErrorReportUrl"]; }
+			get { return _ReportUrl != null ? _ReportUrl : ConfigurationManager.AppSettings["ErrorReportUrl"]; }
+			set { _ReportUrl = value; }
 		}
 
 		public void Send(string followUpEmail, string message, string licenseKey, string macAddress) {

@@ -110,6 +110,8 @@ namespace Selrefen.Garrilin {
 
 		protected override void OnLayout(LayoutEventArgs e) {
 			base.OnLayout(e);
+			if (deleteEvent == null)
+				return;
 			Padding p = Padding;
 			int top = Height - p.Bottom - ButtonSize;
 			screen.SetBounds(p.Left, p.Top, Math.Max(0, Width - p.Horizontal), Math.Max(0, top - 6 - p.Top));

@@ -31,6 +31,7 @@ namespace Selrefen.Garrilin
 			_Publishing = AddButton(true, new EventHandler(OnToggleClick));
 			_Help = AddButton(false, new EventHandler(OnHelpClick));
 			_Help.Text = "Help";
+			Controls.AddRange(new Control[] { _Monitoring, _Notifications, _Publishing, _Help });
 			BaseColor = SystemColors.Info;
 			UpdateText();
 		}
@@ -41,7 +42,6 @@ namespace Selrefen.Garrilin
 			button.ToggleButton = toggle;
 			button.Size = new Size(toggle ? 130 : 60, 23);
 			button.Click += click;
-			Controls.Add(button);
 			return button;
 		}
 
