@@ -14,11 +14,11 @@ if [ -z "${DISPLAY:-}" ]; then
 	sleep 1
 fi
 export MONO_IOMAP=all
-result=bin/TestResults.xml
+out="bin${BUILD_SLOT:-}"
+result="$out/TestResults.xml"
 rm -f "$result"
 set +e
-mono "$runner" bin/Garrilin.Tests.dll -noshadow -parallel none -xml "$result" "$@"
-code=$?
+mono "$runner" "$out/Garrilin.Tests.dll" -noshadow -parallel none -xml "$result" "$@"
 set -e
 if [ -f "$result" ]; then
 	passed=$(grep -o 'result="Pass"' "$result" | wc -l || true)

@@ -90,7 +90,7 @@ namespace Selrefen.Compression
 			rootPath = EnsureTrailingBackslash(rootPath);
 			System.Uri r = new Uri(rootPath);
 			System.Uri abs = new Uri(absolutePath);
-			return Uri.UnescapeDataString(r.MakeRelativeUri(abs).ToString()).Replace('/', '\\');
+			return Uri.UnescapeDataString(r.MakeRelativeUri(abs).ToString()).Replace('/', Path.DirectorySeparatorChar);
 		}
 		/// <summary>
 		/// The number of files in this archive.

@@ -244,6 +244,7 @@ namespace Selrefen.Sockets {
 				GlobalExceptionHandler.LogException(
 					string.Format("Server connection on port {0} failed.", _Port),
 					ex, false);
+				_ReadyToAccept.Set();
 			}
 		}
 

@@ -211,7 +211,7 @@ namespace Selrefen.ObjectData
 
 		public static string EventPath(DateTime date)
 		{
-			return Path.Combine(CameraEvent.EventBasePath, String.Format(@"{0}\{1:D2}\{2:D2}", date.Year, date.Month, date.Day));
+			return Path.Combine(CameraEvent.EventBasePath, date.Year.ToString(), date.Month.ToString("D2"), date.Day.ToString("D2"));
 		}
 
 		public static string EventFile(DateTime date)
@@ -226,7 +226,7 @@ namespace Selrefen.ObjectData
 
 		public bool MonthContainsEvents(DateTime date)
 		{
-			return Directory.Exists(Path.Combine(CameraEvent.EventBasePath, String.Format(@"{0}\{1:D2}", date.Year, date.Month)));
+			return Directory.Exists(Path.Combine(CameraEvent.EventBasePath, date.Year.ToString(), date.Month.ToString("D2")));
 		}
 
 		public void AdjustStartDateForFirstEvent(ref DateTime date, DateTime last)

@@ -1,0 +1,27 @@
+# SMTP handler for the mail tests: python3 -m aiosmtpd -n -l 127.0.0.1:PORT -c mailsink.Handler FOLDER
+# Refuses recipients at refused.example.com; writes each message it takes into FOLDER as
+# message.txt (subject, then the text body) and each attachment under its own file name.
+import email, email.policy, os
+
+class Handler:
+    def __init__(self, folder):
+        self.folder = folder
+
+    @classmethod
+    def from_cli(cls, parser, folder):
+        return cls(folder)
+
+    async def handle_RCPT(self, server, session, envelope, address, rcpt_options):
+        if address.endswith('@refused.example.com'):
+            return '550 5.1.1 <%s>: Recipient address rejected' % address
+        envelope.rcpt_tos.append(address)
+        return '250 OK'
+
+    async def handle_DATA(self, server, session, envelope):
+        msg = email.message_from_bytes(envelope.content, policy=email.policy.default)
+        with open(os.path.join(self.folder, 'message.txt'), 'w') as f:
+            f.write(msg['Subject'] + '\n' + msg.get_body(('plain',)).get_content())
+        for part in msg.iter_attachments():
+            with open(os.path.join(self.folder, part.get_filename()), 'wb') as f:
+                f.write(part.get_content())
+        return '250 Message accepted'
