@@ -131,25 +131,38 @@ namespace Garrilin.Tests
 			}
 		}
 
-		static DataRun Start(string basePath)
+		// Starts the data store as the program does, in a fresh AppDomain, hands it to check and stops it,
+		// also when check fails (its writer thread would keep the test run alive).
+		static void WithData(string basePath, Action<DataRun> check)
 		{
 			AppDomain domain = AppDomain.CreateDomain("Garrilin " + Guid.NewGuid(), null, AppDomain.CurrentDomain.SetupInformation);
 			DataRun run = (DataRun)domain.CreateInstanceAndUnwrap(typeof(DataRun).Assembly.FullName, typeof(DataRun).FullName);
 			run.Start(basePath);
-			return run;
+			try
+			{
+				check(run);
+			}
+			finally
+			{
+				run.Stop();
+			}
 		}
 
 		static readonly DateTime Day = new DateTime(2024, 5, 6);
 
-		// Writes the set-up and one day of events, then returns what the program showed before it ended.
+		// Writes the set-up and one day of events; returns what the program showed before it ended.
 		static string[] WriteDay(string basePath)
 		{
-			DataRun first = Start(basePath);
-			first.SetUp();
-			first.Record("Porch", Day.AddHours(10.5), 4, "Visitors", "Mail carrier");
-			first.Record("Yard", Day.AddHours(22), 6, null, null);
-			string[] shown = { first.Describe(), first.Events(Day, true), first.Events(Day, false) };
-			first.Stop();
+			string[] shown = null;
+			WithData(basePath, delegate(DataRun run)
+			{
+				run.SetUp();
+				run.Record("Porch", Day.AddHours(10.5), 4, "Visitors", "Mail carrier");
+				run.Record("Yard", Day.AddHours(22), 6, null, null);
+				shown = new string[] { run.Describe(), run.Events(Day, true), run.Events(Day, false) };
+			});
+			Assert.Contains("user 1 Ann ann@example.com 5551234567@sms.example.com: Porch Saturday", shown[0]);
+			Assert.Contains("Mail carrier Visitors 2024-05-06T10:30:00 2024-05-06T10:30:04 1 ", shown[1]);
 			return shown;
 		}
 
@@ -158,12 +171,11 @@ namespace Garrilin.Tests
 		{
 			string basePath = ObjectStoreTests.TempPath("Garrilin");
 			string[] written = WriteDay(basePath);
-			Assert.Contains("Visitors 2024-05-06T10:30:00 2024-05-06T10:30:04", written[1]);
-
-			DataRun second = Start(basePath);
-			Assert.Equal(written[0], second.Describe());
-			Assert.Equal(written[1], second.Events(Day, true));
-			second.Stop();
+			WithData(basePath, delegate(DataRun run)
+			{
+				Assert.Equal(written[0], run.Describe());
+				Assert.Equal(written[1], run.Events(Day, true));
+			});
 		}
 
 		[Fact]
@@ -174,10 +186,10 @@ namespace Garrilin.Tests
 			string[] dayFiles = Directory.GetFiles(basePath, "Garrilin.data", SearchOption.AllDirectories);
 			Assert.Single(dayFiles);
 			File.Delete(dayFiles[0]);
-
-			DataRun second = Start(basePath);
-			Assert.Equal(written[2], second.Events(Day, false));
-			second.Stop();
+			WithData(basePath, delegate(DataRun run)
+			{
+				Assert.Equal(written[2], run.Events(Day, false));
+			});
 		}
 
 		[Fact]
@@ -212,7 +224,7 @@ namespace Garrilin.Tests
 		}
 
 		// Debian's python3-aiosmtpd, with the handler in tests/data, on 127.0.0.1.
-		static Process StartMailServer(string folder, int port)
+		internal static Process StartMailServer(string folder, int port)
 		{
 			string python = File.Exists("/usr/bin/python3") ? "/usr/bin/python3" : "python3";
 			ProcessStartInfo info = new ProcessStartInfo(python, "-m aiosmtpd -n -l 127.0.0.1:" + port + " -c mailsink.Handler \"" + folder + "\"");
@@ -223,7 +235,7 @@ namespace Garrilin.Tests
 			return server;
 		}
 
-		static void Stop(Process server)
+		internal static void Stop(Process server)
 		{
 			server.Kill();
 			server.WaitForExit();

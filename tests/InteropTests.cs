@@ -174,7 +174,8 @@ namespace Garrilin.Tests
 			}
 			finally
 			{
-				first.Dispose();
+				if (first != null)
+					first.Dispose();
 				main.Dispose();
 			}
 		}

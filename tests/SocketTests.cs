@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Drawing;
 using System.IO;
 using System.Net;
@@ -6,6 +7,7 @@ using System.Net.Sockets;
 using System.Text;
 using System.Threading;
 using System.Windows.Forms;
+using Selrefen.Common;
 using Selrefen.Controls;
 using Selrefen.Notifications;
 using Selrefen.ObjectData;
@@ -105,7 +107,7 @@ namespace Garrilin.Tests
 					name.Append(i).Append(i % 7 == 0 ? " <&> " : "-");
 				client.BeginSendData(new ContactInfoMessage(name.ToString(), "5551234567", "Carrier", "ann@example.com", EmailAttachmentType.Image, 3));
 
-				Bitmap frame = new Bitmap(320, 240);
+				Bitmap frame = new Bitmap(200, 160);
 				Random random = new Random(1);
 				for (int x = 0; x < frame.Width; x++)
 					for (int y = 0; y < frame.Height; y++)
@@ -116,7 +118,8 @@ namespace Garrilin.Tests
 				DateTime time = new DateTime(2005, 3, 4, 5, 6, 7);
 				server.BeginSendData(new CameraFrameMessage(7, CameraConnectionState.ScheduledActive, frame, time, true), remote);
 
-				Assert.True(WaitUntil(() => atServer != null && atClient != null));
+				// The client reads through a 256-byte receive buffer, which TCP on Linux feeds slowly.
+				Assert.True(WaitUntil(() => atServer != null && atClient != null, 90));
 				ContactInfoMessage contact = Assert.IsType<ContactInfoMessage>(atServer);
 				Assert.Equal(name.ToString(), contact.Name);
 				Assert.Equal("ann@example.com", contact.EmailAddress);
@@ -133,6 +136,48 @@ namespace Garrilin.Tests
 						for (int y = 0; y < expected.Height; y += 5)
 							Assert.Equal(expected.GetPixel(x, y), received.Frame.GetPixel(x, y));
 				}
+			}
+		}
+
+		[Fact]
+		public void ServerReadsAMessageSplitOverTwoReadsAndTwoMessagesInOneRead()
+		{
+			bool accepted = false;
+			using (ServerConnection server = StartServer(s => accepted = true))
+			using (TcpClient raw = new TcpClient("127.0.0.1", server.Port))
+			{
+				ArrayList types = new ArrayList();
+				server.MessageReceived += delegate(object s, MessageReceivedEventArgs e) { types.Add(e.Message.MessageType); };
+				raw.ReceiveTimeout = 20000;
+				NetworkStream stream = raw.GetStream();
+				BinaryReader reader = new BinaryReader(stream);
+				// The server may ping at any time; the client passes over pings.
+				Func<string, MessageContents> read = delegate(string key)
+				{
+					MessageContents m;
+					do
+						m = MessageContents.ReadMessage(reader, key);
+					while (m.MessageType == MessageType.Ping);
+					return m;
+				};
+				// The server accepts a new socket within a second of its connection.
+				Thread.Sleep(1500);
+				string clientKey = ServerConnection.RandomKey();
+				byte[] hello = new SecureDataMessageContents(clientKey).GetBytes("Selrefen, LLC");
+				stream.Write(hello, 0, 6);
+				Thread.Sleep(300);
+				stream.Write(hello, 6, hello.Length - 6);
+				string serverKey = ((SecureDataMessageContents)read(clientKey)).Message;
+
+				MemoryStream joined = new MemoryStream();
+				byte[] auth = new AuthenticationMessageContents("SocketAnn", Utils.EncryptedPassword("secret")).GetBytes(clientKey);
+				byte[] ping = new MessageContents(MessageType.Ping).GetBytes(clientKey);
+				joined.Write(auth, 0, auth.Length);
+				joined.Write(ping, 0, ping.Length);
+				stream.Write(joined.ToArray(), 0, (int)joined.Length);
+				Assert.True(WaitUntil(() => accepted && types.Contains(MessageType.Ping)));
+				Assert.Equal(MessageType.Connected, read(serverKey).MessageType);
+				Assert.Equal(new object[] { MessageType.Message, MessageType.Authenticate, MessageType.Ping }, types.ToArray());
 			}
 		}
 

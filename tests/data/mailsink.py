@@ -1,6 +1,7 @@
 # SMTP handler for the mail tests: python3 -m aiosmtpd -n -l 127.0.0.1:PORT -c mailsink.Handler FOLDER
 # Refuses recipients at refused.example.com; writes each message it takes into FOLDER as
-# message.txt (subject, then the text body) and each attachment under its own file name.
+# message.txt (subject, then the text body) and each attachment under its own file name, and adds a
+# line "recipients|subject|attachment names" for it to received.txt.
 import email, email.policy, os
 
 class Handler:
@@ -21,7 +22,11 @@ class Handler:
         msg = email.message_from_bytes(envelope.content, policy=email.policy.default)
         with open(os.path.join(self.folder, 'message.txt'), 'w') as f:
             f.write(msg['Subject'] + '\n' + msg.get_body(('plain',)).get_content())
+        names = []
         for part in msg.iter_attachments():
+            names.append(part.get_filename())
             with open(os.path.join(self.folder, part.get_filename()), 'wb') as f:
                 f.write(part.get_content())
+        with open(os.path.join(self.folder, 'received.txt'), 'a') as f:
+            f.write('%s|%s|%s\n' % (','.join(envelope.rcpt_tos), msg['Subject'], ','.join(names)))
         return '250 Message accepted'

@@ -665,12 +665,16 @@ namespace Selrefen.Garrilin
 			r.Manual = manual;
 
 			string folder = DataManager.EventPath(r.Start);
-			Directory.CreateDirectory(folder);
 			string name = Path.Combine(folder, string.Format(CultureInfo.InvariantCulture, "{0:yyyy-MM-dd [HH.mm.ss]}-{1}", r.Start, s.Device.PrimaryKey));
 			r.Video = name + ".asf";
 			r.Image = name + ".jpg";
+			// The loader removes day folders that hold no video: create the folder and the video together.
+			lock(ObjectCache.GlobalLock)
+			{
+				Directory.CreateDirectory(folder);
+				r.Writer = new AsfWriter(r.Video, frame.Width, frame.Height);
+			}
 			File.WriteAllBytes(r.Image, snapshot);
-			r.Writer = new AsfWriter(r.Video, frame.Width, frame.Height);
 			foreach(LeadFrame lead in frames)
 				r.Writer.WriteFrame(lead.Jpeg, lead.Time);
 

@@ -51,6 +51,7 @@ namespace Selrefen.Garrilin
 		private string _EmailPassword;
 		private string _EmailAddress;
 		private bool _MonitoringEnabled = true;
+		private bool _NotificationsEnabled = true;
 		private Color _AccentColor = Color.Empty;
 		private DateTime _FirstRunDate;
 		private SerializableStringCollection _CategoryImages;
@@ -408,6 +409,15 @@ namespace Selrefen.Garrilin
 		{
 			get { return _MonitoringEnabled; }
 			set { Set(ref _MonitoringEnabled, value); }
+		}
+
+		/// <summary>
+		/// Whether contacts were being notified when Garrilin last ran.
+		/// </summary>
+		public bool NotificationsEnabled
+		{
+			get { return _NotificationsEnabled; }
+			set { Set(ref _NotificationsEnabled, value); }
 		}
 
 		/// <summary>

@@ -1,7 +1,8 @@
 /*
  * The Garrilin program object. Create builds it: the data store, the preferences, the colours, the
  * camera and notification managers, the tray icon, the activation hotkey and the main form; it
- * starts the cameras, monitoring as the preferences say. Dispose saves and ends it all.
+ * starts the cameras, with monitoring and notifications as the preferences say. Dispose saves and
+ * ends it all.
  * A later start of the program hands its mode to this one through the MainHandle: show the main
  * form, or end. Stealth mode hides the window and the tray icon until the hotkey or a later start
  * brings Garrilin back, after asking for the stealth password when one is set.
@@ -122,6 +123,7 @@ namespace Selrefen.Garrilin
 			_CameraManager.CameraEventNotification += new EventHandler<CameraEventEventArgs>(OnCameraEvent);
 			_CameraManager.CameraMotionNotification += new EventHandler<CameraEventEventArgs>(OnCameraMotion);
 			_NotifyManager = new NotifyManager();
+			_NotifyManager.Enabled = _Preferences.NotificationsEnabled;
 
 			SetupTrayIcon();
 			_HotKey = new HotKeyWindow(this);
@@ -145,7 +147,6 @@ namespace Selrefen.Garrilin
 			ShuttingDown();
 			_Preferences.HotKeyChanged -= new EventHandler(OnHotKeyChanged);
 			Api.UnregisterHotKey(_HotKey.Handle, HotKeyId);
-			_HotKey.DestroyHandle();
 			_TrayIcon.Visible = false;
 			_TrayIcon.Dispose();
 			if (_LiveView != null)
@@ -156,6 +157,7 @@ namespace Selrefen.Garrilin
 			_CameraManager.CameraEventNotification -= new EventHandler<CameraEventEventArgs>(OnCameraEvent);
 			_CameraManager.CameraMotionNotification -= new EventHandler<CameraEventEventArgs>(OnCameraMotion);
 			_CameraManager.Shutdown();
+			_Preferences.NotificationsEnabled = _NotifyManager.Enabled;
 			_NotifyManager.Shutdown();
 			_DataManager.Shutdown();
 			Preferences.Unload();

@@ -490,7 +490,7 @@ namespace Selrefen.Garrilin {
 		private FtpActionQueue _ActionQueue;
 		private bool _EventsChanged;
 
-		private static Regex VideoFile = new Regex(@"(?<year>\d{4})-(?<month>\d{2})-(?<day>\d{2})(_|\s)\[?(?<hour>\d{2})\.(?<min>\d{2})\.(?<sec>\d{2})(?<ampm>[a|p]m)\]?-(?<id>\d+)\.asf");
+		private static Regex VideoFile = new Regex(@"(?<year>\d{4})-(?<month>\d{2})-(?<day>\d{2})(_|\s)\[?(?<hour>\d{2})\.(?<min>\d{2})\.(?<sec>\d{2})(?<ampm>[a|p]m)?\]?-(?<id>\d+)\.asf");
 		private static Regex ImageFile = new Regex(@"(?<year>\d{4})-(?<month>\d{2})-(?<day>\d{2})(_|\s)\[?(?<hour>\d{2})\.(?<min>\d{2})\.(?<sec>\d{2})(?<ampm>[a|p]m)\]?-(?<id>\d+)\.jpg");
 		private static Regex FrameFile = new Regex(@"Frame-(?<num>\d+)\.jpg");
 		
