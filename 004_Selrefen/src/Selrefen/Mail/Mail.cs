@@ -84,7 +84,7 @@ namespace Selrefen.Mail
 			}
 			else
 			{
-				string[] addresses = s.Split(new char[] {','});
+				string[] addresses = s.Split(new char[] {',', ';'});
 				foreach (string a in addresses)
 				{
 					if (!IsValidAddress(a))
@@ -105,7 +105,7 @@ namespace Selrefen.Mail
 			}
 			else
 			{
-				string[] alist = s.Split(new char[] {','});
+				string[] alist = s.Split(new char[] {',', ';'});
 				foreach (string a in alist)
 				{
 					if (IsValidAddress(a))
