@@ -14,7 +14,7 @@ if [ -z "${DISPLAY:-}" ]; then
 	sleep 1
 fi
 export MONO_IOMAP=all
-out="bin${BUILD_SLOT:-}"
+out=bin
 result="$out/TestResults.xml"
 rm -f "$result"
 set +e
