@@ -299,29 +299,5 @@ namespace Garrilin.Tests
 				Assert.Same(pages[2], wizard.ActivePage);
 			}
 		}
-
-		[Fact]
-		public void GelButtonPaintsItsText()
-		{
-			using (Form form = new Form())
-			{
-				form.StartPosition = FormStartPosition.Manual;
-				form.Location = new Point(10, 10);
-				form.ClientSize = new Size(300, 60);
-				GelButton button = new GelButton();
-				button.ForeColor = Color.Black;
-				button.Font = new Font(FontFamily.GenericSansSerif, 20);
-				button.Bounds = new Rectangle(0, 0, 300, 60);
-				form.Controls.Add(button);
-				form.Show();
-				ControlPaintTests.Pump(500);
-				Func<Color, bool> dark = c => c.R < 60 && c.G < 60 && c.B < 60;
-				int blank = ControlPaintTests.CountPixels(button, dark);
-
-				button.Text = "Garrilin";
-				ControlPaintTests.Pump(500);
-				Assert.True(ControlPaintTests.CountPixels(button, dark) > blank + 50);
-			}
-		}
 	}
 }

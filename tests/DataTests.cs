@@ -131,30 +131,13 @@ namespace Garrilin.Tests
 			}
 		}
 
-		// Starts the data store as the program does, in a fresh AppDomain, hands it to check and stops it,
-		// also when check fails (its writer thread would keep the test run alive).
-		static void WithData(string basePath, Action<DataRun> check)
-		{
-			AppDomain domain = AppDomain.CreateDomain("Garrilin " + Guid.NewGuid(), null, AppDomain.CurrentDomain.SetupInformation);
-			DataRun run = (DataRun)domain.CreateInstanceAndUnwrap(typeof(DataRun).Assembly.FullName, typeof(DataRun).FullName);
-			run.Start(basePath);
-			try
-			{
-				check(run);
-			}
-			finally
-			{
-				run.Stop();
-			}
-		}
-
 		static readonly DateTime Day = new DateTime(2024, 5, 6);
 
 		// Writes the set-up and one day of events; returns what the program showed before it ended.
 		static string[] WriteDay(string basePath)
 		{
 			string[] shown = null;
-			WithData(basePath, delegate(DataRun run)
+			MonitorTests.Run<DataRun>(basePath, delegate(DataRun run)
 			{
 				run.SetUp();
 				run.Record("Porch", Day.AddHours(10.5), 4, "Visitors", "Mail carrier");
@@ -171,7 +154,7 @@ namespace Garrilin.Tests
 		{
 			string basePath = ObjectStoreTests.TempPath("Garrilin");
 			string[] written = WriteDay(basePath);
-			WithData(basePath, delegate(DataRun run)
+			MonitorTests.Run<DataRun>(basePath, delegate(DataRun run)
 			{
 				Assert.Equal(written[0], run.Describe());
 				Assert.Equal(written[1], run.Events(Day, true));
@@ -186,7 +169,7 @@ namespace Garrilin.Tests
 			string[] dayFiles = Directory.GetFiles(basePath, "Garrilin.data", SearchOption.AllDirectories);
 			Assert.Single(dayFiles);
 			File.Delete(dayFiles[0]);
-			WithData(basePath, delegate(DataRun run)
+			MonitorTests.Run<DataRun>(basePath, delegate(DataRun run)
 			{
 				Assert.Equal(written[2], run.Events(Day, false));
 			});

@@ -62,8 +62,8 @@ namespace Garrilin.Tests
 			}
 		}
 
-		// One start of the store in its own AppDomain; it is shut down however the body ends, so that
-		// its writer thread ends.
+		// Starts the data store as the program does, in its own AppDomain; it is shut down however the
+		// body ends, so that its writer thread ends.
 		internal static void Run<T>(string basePath, Action<T> body) where T : DataTests.DataRun
 		{
 			AppDomain domain = AppDomain.CreateDomain("Garrilin " + Guid.NewGuid(), null, AppDomain.CurrentDomain.SetupInformation);

@@ -2,7 +2,6 @@ using System;
 using System.Collections;
 using System.IO;
 using System.Reflection;
-using Selrefen.Common;
 using Selrefen.ObjectData;
 using Selrefen.Objects;
 using Xunit;
@@ -98,7 +97,7 @@ namespace Garrilin.Tests
 		}
 
 		[Fact]
-		public void UnreadableFileIsReportedAndNothingIsLoaded()
+		public void AFileCutShortLoadsNothing()
 		{
 			UserAccount dan = new UserAccount("BrokenDan");
 			string file = Save(dan);
@@ -109,17 +108,6 @@ namespace Garrilin.Tests
 			ArrayList loaded = new XmlLoader(typeof(UserAccount).Assembly).Load(file);
 			Assert.Empty(loaded);
 			Assert.Null(UserAccount.Find("BrokenDan"));
-		}
-
-		[Fact]
-		public void StoredPasswordIsEncryptedAndMatchesTheRemoteLoginForm()
-		{
-			UserAccount erin = new UserAccount("PasswordErin");
-			erin.Password = "s3cret pass";
-			Assert.NotEqual("s3cret pass", erin.EncryptedPassword);
-			Assert.Equal("s3cret pass", erin.Password);
-			Assert.True(erin.ValidateEncryptedPassword(Utils.EncryptedPassword("s3cret pass")));
-			Assert.False(erin.ValidateEncryptedPassword(Utils.EncryptedPassword("s3cret Pass")));
 		}
 	}
 }

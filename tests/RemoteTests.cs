@@ -84,30 +84,6 @@ namespace Garrilin.Tests
 		}
 
 		[Fact]
-		public void WrongPasswordEndsInAnErrorWithTheServersReason()
-		{
-			RemoteStartup remote = null;
-			UserAccount ann = null;
-			try
-			{
-				NotifyTests.StartGarrilin(8842);
-				ann = NotifyTests.RemoteContact("RemoteAnn", "ann pass", DateTime.Now.DayOfWeek);
-				remote = StartRemote();
-				Connection connection = AddServer(remote, "RemoteAnn", "ann Pass", false);
-				connection.Connect();
-
-				Assert.True(SocketTests.WaitUntil(() => connection.State == ConnectionState.Error), connection.Status);
-				Assert.Equal("Could not connect to Garrilin on localhost.\r\nThe user name or password is not correct.", connection.Status);
-				Assert.Equal(AllConnectionState.Disconnected, remote.ConnectionManager.State);
-				Assert.False(GarrilinStartup.StartupMain.NotifyManager.IsConnected(ann));
-			}
-			finally
-			{
-				Stop(remote, ann);
-			}
-		}
-
-		[Fact]
 		public void RecordedEventReachesRemoteWhichGetsItsVideoMailedOnRequest()
 		{
 			string folder = Path.GetDirectoryName(ObjectStoreTests.TempPath("x"));

@@ -1,8 +1,7 @@
 /*
  * Stand-in for the Windows Media ASF reader that plays an event's video back: reads the files that
  * AsfWriter writes. It indexes the frames of the data object when opened (a last frame cut short,
- * as in a file still being written, is left out) and decodes one frame at a time on request. Width
- * and height come from the project's own AsfFileInfo.
+ * as in a file still being written, is left out) and decodes one frame at a time on request.
  */
 using System;
 using System.Collections;
@@ -16,13 +15,9 @@ namespace Selrefen.DirectShow.WindowsMedia
 		private FileStream _Stream;
 		private ArrayList _Times = new ArrayList();
 		private ArrayList _Offsets = new ArrayList();
-		private int _Width, _Height;
 
 		public AsfReader(string fileName)
 		{
-			AsfFileInfo info = new AsfFileInfo(fileName);
-			_Width = info.Width;
-			_Height = info.Height;
 			_Stream = new FileStream(fileName, FileMode.Open, FileAccess.Read, FileShare.ReadWrite | FileShare.Delete);
 			BinaryReader reader = new BinaryReader(_Stream);
 			if(_Stream.Length < AsfWriter.HeaderSize + AsfWriter.DataHeaderSize)
@@ -42,19 +37,10 @@ namespace Selrefen.DirectShow.WindowsMedia
 			}
 		}
 
-		public int Width { get { return _Width; } }
-		public int Height { get { return _Height; } }
-		public int FrameCount { get { return _Times.Count; } }
-
 		/// <summary>The time of the last frame, in 100 ns units.</summary>
 		public long Duration
 		{
 			get { return _Times.Count == 0 ? 0 : (long)_Times[_Times.Count - 1]; }
-		}
-
-		public long FrameTime(int index)
-		{
-			return (long)_Times[index];
 		}
 
 		/// <summary>The index of the frame showing at the given time (100 ns units), or -1.</summary>

@@ -42,17 +42,6 @@ namespace Selrefen.DirectShow.WindowsMedia
 			WriteHeader(width, height);
 		}
 
-		public string FileName
-		{
-			get { return _Stream.Name; }
-		}
-
-		/// <summary>The time from the first frame to the last one written.</summary>
-		public TimeSpan Duration
-		{
-			get { return new TimeSpan(_Duration); }
-		}
-
 		public void WriteFrame(byte[] jpeg, DateTime frameTime)
 		{
 			if(_First == DateTime.MinValue)

@@ -72,8 +72,6 @@ namespace Selrefen.DirectShow
 			get { return new Size[] { new Size(352, 288), new Size(320, 240), new Size(640, 480) }; }
 		}
 
-		public bool IsRunning { get { return _Running; } }
-
 		public void Start(int width, int height, int framesPerSecond)
 		{
 			Stop();

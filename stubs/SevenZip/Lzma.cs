@@ -89,8 +89,6 @@ namespace SevenZip.Compression.LZMA
 						break;
 					lzma.Write(buffer, 0, read);
 					total += read;
-					if (progress != null)
-						progress.SetProgress(total, -1);
 				}
 			}
 		}
@@ -99,21 +97,6 @@ namespace SevenZip.Compression.LZMA
 	public class Decoder : ISetDecoderProperties
 	{
 		Lzma.Decoder _Decoder = new Lzma.Decoder();
-
-		class Progress : Lzma.ICodeProgress
-		{
-			ICodeProgress _Progress;
-
-			public Progress(ICodeProgress progress)
-			{
-				_Progress = progress;
-			}
-
-			public void SetProgress(long inSize, long outSize)
-			{
-				_Progress.SetProgress(inSize, outSize);
-			}
-		}
 
 		public void SetDecoderProperties(byte[] properties)
 		{
@@ -125,7 +108,7 @@ namespace SevenZip.Compression.LZMA
 		/// </summary>
 		public void Code(Stream inStream, Stream outStream, long inSize, long outSize, ICodeProgress progress)
 		{
-			_Decoder.Code(inStream, outStream, inSize, outSize, progress == null ? null : new Progress(progress));
+			_Decoder.Code(inStream, outStream, inSize, outSize, null);
 		}
 	}
 }

@@ -13,15 +13,6 @@ namespace SevenZip.Compression.RangeCoder
 		internal uint Code;
 		internal Stream Stream;
 
-		public void Init(Stream stream)
-		{
-			Stream = stream;
-			Range = 0xFFFFFFFF;
-			Code = 0;
-			for (int i = 0; i < 5; i++)
-				Shift();
-		}
-
 		internal void Shift()
 		{
 			Code = (Code << 8) | (byte)Stream.ReadByte();

@@ -1,7 +1,6 @@
 /*
  * Brackets every network read and write of the programs (sockets, mail, downloads, web
- * publishing) and counts the bytes sent and received since the last Reset. No limit is set
- * anywhere, so a transfer never has to wait.
+ * publishing). No limit is set anywhere, so a transfer never has to wait.
  */
 using System;
 using System.IO;
@@ -10,10 +9,6 @@ namespace Selrefen.Common
 {
 	public class BandwidthRegulator
 	{
-		private static object _Lock = new object();
-		private static long _BytesSent;
-		private static long _BytesReceived;
-
 		private BandwidthRegulator()
 		{
 		}
@@ -24,13 +19,10 @@ namespace Selrefen.Common
 
 		public static void EndSend(int bytes)
 		{
-			lock (_Lock)
-				_BytesSent += bytes;
 		}
 
 		public static void EndSend(Stream stream, int bytes)
 		{
-			EndSend(bytes);
 		}
 
 		public static void BeginReceive()
@@ -39,17 +31,10 @@ namespace Selrefen.Common
 
 		public static void EndReceive(int bytes)
 		{
-			lock (_Lock)
-				_BytesReceived += bytes;
 		}
 
 		public static void Reset()
 		{
-			lock (_Lock)
-			{
-				_BytesSent = 0;
-				_BytesReceived = 0;
-			}
 		}
 	}
 }

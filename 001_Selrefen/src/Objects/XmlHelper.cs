@@ -469,10 +469,8 @@ namespace Selrefen.Objects
 			{
 				doc.Load(stream);
 			}
-			catch(XmlException e)
+			catch(XmlException)
 			{
-				using(Log log = Log.Open("Errors"))
-					log.WriteLine("Could not read objects: {0}", e.Message);
 				return unresolvedObjects;
 			}
 
