@@ -118,7 +118,6 @@ namespace Garrilin.Tests
 				DateTime time = new DateTime(2005, 3, 4, 5, 6, 7);
 				server.BeginSendData(new CameraFrameMessage(7, CameraConnectionState.ScheduledActive, frame, time, true), remote);
 
-				// The client reads through a 256-byte receive buffer, which TCP on Linux feeds slowly.
 				Assert.True(WaitUntil(() => atServer != null && atClient != null, 90));
 				ContactInfoMessage contact = Assert.IsType<ContactInfoMessage>(atServer);
 				Assert.Equal(name.ToString(), contact.Name);
@@ -178,6 +177,27 @@ namespace Garrilin.Tests
 				Assert.True(WaitUntil(() => accepted && types.Contains(MessageType.Ping)));
 				Assert.Equal(MessageType.Connected, read(serverKey).MessageType);
 				Assert.Equal(new object[] { MessageType.Message, MessageType.Authenticate, MessageType.Ping }, types.ToArray());
+			}
+		}
+
+		[Fact]
+		public void ServerDropsAClientThatVanishedWithoutDisconnectingAndStillAcceptsANewLogin()
+		{
+			using (ServerConnection server = StartServer(null))
+			using (TcpClient vanished = new TcpClient("127.0.0.1", server.Port))
+			{
+				server.ConnectionTimeout = TimeSpan.FromSeconds(1);
+				IPEndPoint closed = null;
+				server.ConnectionClosed += delegate(object s, ConnectionClosedEventArgs e) { closed = e.EndPoint; };
+				IPEndPoint endPoint = (IPEndPoint)vanished.Client.LocalEndPoint;
+				// The server accepts a new socket within a second of its connection; the client then goes as a killed one does.
+				Thread.Sleep(1500);
+				vanished.Close();
+
+				Assert.True(WaitUntil(() => closed != null));
+				Assert.Equal(endPoint, closed);
+				using (ClientConnection client = Connect(server, "secret"))
+					Assert.True(WaitUntil(() => client.Authenticated));
 			}
 		}
 

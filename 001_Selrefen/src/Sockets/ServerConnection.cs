@@ -254,10 +254,10 @@ namespace Selrefen.Sockets {
 
 		private void CloseSocket(SocketWrapper sock, MessageContents msg) {
 			using (Log log = Log.Open("ServerNetwork")) {
-				log.WriteLine("{0}: Disconnecting socket", sock.Socket.RemoteEndPoint);
+				log.WriteLine("{0}: Disconnecting socket", sock.EndPoint);
 			}
 			_Invoker.AsyncInvoke(new InternalConnectionClosed(OnConnectionClosed),
-				new ConnectionClosedEventArgs((IPEndPoint)sock.Socket.RemoteEndPoint, sock.Username));
+				new ConnectionClosedEventArgs(sock.EndPoint, sock.Username));
 			sock.State = SocketState.Disconnected;
 			if (msg != null && sock.Socket.Connected) {
 				try {
@@ -265,7 +265,10 @@ namespace Selrefen.Sockets {
 				}
 				catch { }
 			}
-			sock.Socket.Shutdown(SocketShutdown.Both);
+			try {
+				sock.Socket.Shutdown(SocketShutdown.Both);
+			}
+			catch (SocketException) { }	// a connection that is already dead is not connected
 			sock.Socket.Close();
 		}
 
@@ -464,7 +467,7 @@ namespace Selrefen.Sockets {
 				}
 				catch (Exception ex) {
 					using (Log log = Log.Open("ServerNetwork")) {
-						log.WriteLine("{0}: ERROR: Something failed: {1}", currSock.RemoteEndPoint, ex.Message);
+						log.WriteLine("{0}: ERROR: Something failed: {1}", sock.EndPoint, ex.Message);
 					}
 					CloseSocket(sock, null);
 					sockets.RemoveAt(i);
@@ -538,6 +541,7 @@ namespace Selrefen.Sockets {
 
 		private class SocketWrapper {
 			public Socket Socket;
+			public IPEndPoint EndPoint;	// kept, as a dead socket no longer tells it
 			public SocketState State;
 			public DateTime LastPing;
 			public DateTime TimeOpened;
@@ -548,6 +552,7 @@ namespace Selrefen.Sockets {
 
 			public SocketWrapper(Socket sock) {
 				Socket = sock;
+				EndPoint = (IPEndPoint)sock.RemoteEndPoint;
 				State = SocketState.Connected;
 				TimeOpened = System.DateTime.Now;
 			}
