@@ -638,14 +638,23 @@ namespace Win32
 		}
 
 		/// <summary>
-		/// Waits for the process with the given id to end.
+		/// Waits for the process with the given id to end, up to the time given. Mono's WaitForExit
+		/// returns at once for a process it did not start, so HasExited is looked at until then.
 		/// </summary>
 		public static WaitResult WaitForSingleObject(IntPtr processId, int milliseconds)
 		{
 			try
 			{
 				using (Process process = Process.GetProcessById(processId.ToInt32()))
-					return process.WaitForExit(milliseconds) ? WaitResult.Signaled : WaitResult.Timeout;
+				{
+					for (int waited = 0; !process.HasExited; waited += 100)
+					{
+						if (waited >= milliseconds)
+							return WaitResult.Timeout;
+						Thread.Sleep(100);
+					}
+					return WaitResult.Signaled;
+				}
 			}
 			catch (ArgumentException)
 			{
