@@ -294,6 +294,46 @@ namespace Garrilin.Tests
 		}
 
 		[Fact]
+		public void ContactWhoTurnsNotificationsOffInGarrilinRemoteIsNotMailedButStillToldRemotely()
+		{
+			string folder = Path.GetDirectoryName(ObjectStoreTests.TempPath("x"));
+			Process mail = DataTests.StartMailServer(folder, 8837);
+			UserAccount pia = null, quinn = null;
+			try
+			{
+				StartGarrilin(8837);
+				DayOfWeek today = DateTime.Now.DayOfWeek;
+				pia = Contact("NotifyPia", null, today);
+				quinn = RemoteContact("NotifyQuinn", "quinn pass", today);
+				((UserNotificationSchedule)quinn.Schedules[0]).EmailEnabled = true;
+				using (ClientConnection client = Login("NotifyQuinn", "quinn pass"))
+				{
+					object reply = null;
+					client.DataReceived += delegate(object s, DataReceivedEventArgs e) { reply = e.Data; };
+					Assert.True(SocketTests.WaitUntil(() => client.Authenticated));
+					client.BeginSendData(new ContactInfoRequestMessage());
+					Assert.True(SocketTests.WaitUntil(() => reply != null));
+					ContactInfoMessage info = Assert.IsType<ContactInfoMessage>(reply);
+					Assert.True(info.NotificationEnabled);
+					info.NotificationEnabled = false;
+					client.BeginSendData(info);
+					Assert.True(SocketTests.WaitUntil(() => !quinn.NotificationEnabled));
+
+					CameraEvent evt = RecordEvent();
+					Assert.True(SocketTests.WaitUntil(() => reply is CameraEventMessage));
+					Assert.Equal(new string[] { "notifypia@example.com|Garrilin: motion detected by Test Camera|" + Path.GetFileName(evt.ImageFileName) },
+						Received(folder, 1));
+				}
+			}
+			finally
+			{
+				Delete(pia, quinn);
+				Startup.Dispose();
+				DataTests.Stop(mail);
+			}
+		}
+
+		[Fact]
 		public void RemoteLoginIsRefusedForAWrongPasswordAnUnknownNameAndNoRemoteScheduleNow()
 		{
 			UserAccount ned = null, ola = null;

@@ -1,6 +1,6 @@
 /*
  * Edits one contact's alert settings. Assigning Account copies the message's attachment type, size
- * limit, cell number, provider and email into the controls. Each later edit restarts a one-second
+ * limit, cell number, provider, email and notification switch into the controls. Each later edit restarts a one-second
  * timer whose tick calls Save, which writes the controls back into the same ContactInfoMessage and
  * raises PropertiesSaved. CellProviders fills the provider list and reselects the account's
  * provider by its text. While there is no account, or for the Guest account, a message panel
@@ -472,6 +472,7 @@ namespace Garrilin.Remote
 						}
 
 						email.Text = _Account.EmailAddress;
+						disableNotifications.Checked = !_Account.NotificationEnabled;
 					}
 				}
 				finally
@@ -550,6 +551,7 @@ namespace Garrilin.Remote
 				_Account.Provider = cellProvider.Text;
 			}
 			_Account.EmailAddress = email.Text;
+			_Account.NotificationEnabled = !disableNotifications.Checked;
 
 			if(PropertiesSaved != null)
 			{

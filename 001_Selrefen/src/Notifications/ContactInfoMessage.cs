@@ -1,7 +1,8 @@
 /*
  * Holds one contact's alert settings: a name, a cell phone number with its provider, an email
- * address, an attachment type and an attachment limit. Every value comes from the constructor or a
- * public setter and is stored as given, with no checks.
+ * address, an attachment type, an attachment limit and whether email and cell notifications are on
+ * (on when constructed). Every value comes from the constructor or a public setter and is stored as
+ * given, with no checks.
  */
 using System;
 using Selrefen.Common;
@@ -28,6 +29,7 @@ namespace Selrefen.Notifications
 		/// unchanged.
 		/// </summary>
 		private int _AttachmentLimit;
+		private bool _NotificationEnabled;
 
 		/// <summary>
 		/// Leaves every field at its default: null strings, a zero limit and the enum's zero value.
@@ -45,6 +47,7 @@ namespace Selrefen.Notifications
 			_EmailAddress = emailAddress;
 			_Attachment = attachments;
 			_AttachmentLimit = attachmentLimit;
+			_NotificationEnabled = true;
 		}
 
 		public string Name
@@ -115,6 +118,18 @@ namespace Selrefen.Notifications
 			set
 			{
 				_AttachmentLimit = value;
+			}
+		}
+
+		public bool NotificationEnabled
+		{
+			get
+			{
+				return _NotificationEnabled;
+			}
+			set
+			{
+				_NotificationEnabled = value;
 			}
 		}
 

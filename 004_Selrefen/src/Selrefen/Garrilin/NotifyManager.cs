@@ -1,9 +1,10 @@
 /*
  * Tells the contacts about camera events and serves Garrilin Remote. When a camera has recorded an
  * event, each contact whose notification schedule covers that camera and that time gets an email
- * (with the snapshot or the video as the contact's attachment settings allow), a text message
- * through the carrier's email gateway, and the event on each of the contact's Garrilin Remote
- * connections. Mail goes through the server of the email settings.
+ * (with the snapshot or the video as the contact's attachment settings allow) and a text message
+ * through the carrier's email gateway unless the contact has turned those off, and the event on
+ * each of the contact's Garrilin Remote connections. Mail goes through the server of the email
+ * settings.
  * Garrilin Remote connects on port 4135 with a contact's name and password while one of the
  * contact's schedules with Remote access is active. It asks for the cameras, a camera's live frame
  * (seen only while a schedule with Remote access covers that camera), the cell providers, the
@@ -146,7 +147,7 @@ namespace Selrefen.Garrilin
 			foreach (UserNotificationSchedule schedule in _MailSchedules)
 			{
 				UserAccount account = schedule.Account;
-				if (schedule.IsDeleted || account == null || !Covers(schedule, camera, evt.StartTime))
+				if (schedule.IsDeleted || account == null || !account.NotificationEnabled || !Covers(schedule, camera, evt.StartTime))
 					continue;
 				if (schedule.EmailEnabled && !emailed.Contains(account) && Mail.IsValidAddress(account.EmailAddress))
 				{
@@ -525,8 +526,10 @@ namespace Selrefen.Garrilin
 
 		private static ContactInfoMessage ContactInfo(UserAccount account)
 		{
-			return new ContactInfoMessage(account.Name, account.CellPhone, account.Provider == null ? null : account.Provider.Name,
+			ContactInfoMessage info = new ContactInfoMessage(account.Name, account.CellPhone, account.Provider == null ? null : account.Provider.Name,
 				account.EmailAddress, account.Attachment, account.AttachmentLimit);
+			info.NotificationEnabled = account.NotificationEnabled;
+			return info;
 		}
 
 		private void UpdateContact(UserAccount account, ContactInfoMessage info)
@@ -542,6 +545,7 @@ namespace Selrefen.Garrilin
 			account.Provider = provider;
 			account.Attachment = info.Attachment;
 			account.AttachmentLimit = info.AttachmentLimit;
+			account.NotificationEnabled = info.NotificationEnabled;
 			if (UserInfoChanged != null)
 				UserInfoChanged(this, new UserAccountEventArgs(account, true));
 		}
