@@ -162,21 +162,21 @@ namespace Garrilin.Tests
 				Assert.Single(events);
 				Recorded e = events[0];
 				Assert.False(e.Manual);
-				AssertNear(on.AddSeconds(-1), e.Start, 0.2, 0.5);
+				AssertNear(on.AddSeconds(-1), e.Start, 1.2, 0.5);
 				AssertNear(off.AddSeconds(1), e.End, 0.2, 0.6);
 
 				string folder = Path.Combine(basePath, "Events", e.Start.ToString("yyyy"), e.Start.ToString("MM"), e.Start.ToString("dd"));
 				Assert.Equal(Path.Combine(folder, Path.GetFileNameWithoutExtension(e.Video) + ".asf"), e.Video);
 				Assert.Equal(Path.ChangeExtension(e.Video, ".jpg"), e.Image);
 				int device;
-				Assert.Equal(e.Start.AddTicks(-(e.Start.Ticks % TimeSpan.TicksPerSecond)), DataManager.TimeForEventFile(e.Video, out device));
+				Assert.Equal(e.Start, DataManager.TimeForEventFile(e.Video, out device));
 				Assert.Equal(e.Device, device);
 
 				using (Image snapshot = Image.FromFile(e.Image))
 					Assert.Equal(new Size(352, 288), snapshot.Size);
 				AsfFileInfo video = new AsfFileInfo(e.Video);
 				Assert.Equal(352, video.Width);
-				Assert.InRange(video.Duration.TotalSeconds, (e.End - e.Start).TotalSeconds - 0.2, (e.End - e.Start).TotalSeconds + 0.01);
+				Assert.InRange(video.Duration.TotalSeconds, (e.End - e.Start).TotalSeconds - 1.2, (e.End - e.Start).TotalSeconds + 0.01);
 			});
 		}
 
@@ -195,7 +195,7 @@ namespace Garrilin.Tests
 
 				Assert.Single(events);
 				Assert.True(events[0].Manual);
-				AssertNear(on, events[0].Start, 0, 0.5);
+				AssertNear(on, events[0].Start, 1, 0.5);
 				AssertNear(off, events[0].End, 0.3, 0.5);
 				Assert.True(File.Exists(events[0].Video));
 			});

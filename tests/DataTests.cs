@@ -58,7 +58,7 @@ namespace Garrilin.Tests
 			public void Record(string camera, DateTime start, int seconds, string tag, string comment)
 			{
 				CameraDevice device = (CameraDevice)CameraInformation.Find(camera).CameraDevices[0];
-				string name = Path.Combine(DataManager.EventPath(start), string.Format(CultureInfo.InvariantCulture, "{0:yyyy-MM-dd [HH.mm.ss]}-{1}", start, device.PrimaryKey));
+				string name = Path.Combine(DataManager.EventPath(start), CameraManager.EventFileName(start, device.PrimaryKey));
 				Directory.CreateDirectory(DataManager.EventPath(start));
 				using (AsfWriter writer = new AsfWriter(name + ".asf", 32, 24))
 				{

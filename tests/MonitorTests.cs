@@ -5,6 +5,8 @@ using System.Drawing.Imaging;
 using System.Globalization;
 using System.IO;
 using System.Windows.Forms;
+using Timer = System.Windows.Forms.Timer;
+using Selrefen.Controls;
 using Selrefen.DirectShow.WindowsMedia;
 using Selrefen.Garrilin;
 using Selrefen.ObjectData;
@@ -51,6 +53,40 @@ namespace Garrilin.Tests
 			public void Recycle(DateTime start, bool recycled)
 			{
 				Find(start).IsRecycled = recycled;
+			}
+
+			// Deletes a category through its button's menu on the Monitor tab, moving its events to the
+			// category chosen in the dialog that follows (none when null).
+			public void DeleteCategory(string tag, string replacement)
+			{
+				using (Form form = new Form())
+				using (Timer answer = new Timer())
+				{
+					CategoryButtonList categories = new CategoryButtonList();
+					form.Controls.Add(categories);
+					form.Show();
+					categories.LoadTags();
+					GelButton button = ControlTests.Find<GelButton>(categories, b => b.Text == tag);
+					answer.Interval = 100;
+					answer.Tick += delegate
+					{
+						foreach (Form f in new ArrayList(Application.OpenForms))
+							if (f.Text == "Confirm Category Deletion")
+							{
+								if (replacement != null)
+									ControlTests.Find<ComboBox>(f, c => true).SelectedItem = EventTag.FromDescription(replacement, false);
+								((Button)f.AcceptButton).PerformClick();
+							}
+					};
+					answer.Start();
+					// Once the menu is open: its Delete item, then Escape (WM_KEYDOWN) to close the menu.
+					form.BeginInvoke((MethodInvoker)delegate
+					{
+						button.ContextMenu.MenuItems[2].PerformClick();
+						Win32.Api.PostMessage(form.Handle, 0x100, (int)Keys.Escape, 0);
+					});
+					button.ContextMenu.Show(button, Point.Empty);
+				}
 			}
 
 			public string Recycled(DateTime day)
@@ -108,6 +144,23 @@ namespace Garrilin.Tests
 				Assert.Equal(expected, Filters(run));
 			});
 			Run<MonitorRun>(basePath, run => Assert.Equal(expected, Filters(run)));
+		}
+
+		[Fact]
+		public void DeletingACategoryMovesItsEventsToTheChosenCategoryOrToTheUncategorised()
+		{
+			Run<MonitorRun>(ObjectStoreTests.TempPath("Garrilin"), run =>
+			{
+				run.SetUp();
+				run.Record("Porch", Day.AddHours(10.5), 4, "Visitors", null);
+				run.Record("Yard", Day.AddHours(22), 6, null, null);
+				run.Record("Yard", Day.AddHours(32), 3, "Deliveries", null);
+				run.AddTag(Day.AddHours(32), "Parcels");
+				run.Record("Porch", Day.AddHours(47), 3, "Parcels", null);
+				run.DeleteCategory("Deliveries", "Visitors");
+				run.DeleteCategory("Parcels", null);
+				Assert.Equal("Mon 10:30, Tue 08:00 | Mon 22:00, Tue 23:00", run.Filter(Day, Day.AddDays(1), new string[] { "Visitors" }) + " | " + run.Filter(Day, Day.AddDays(1), null));
+			});
 		}
 
 		[Fact]

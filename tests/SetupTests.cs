@@ -171,7 +171,7 @@ namespace Garrilin.Tests
 
 		static string EventFile(DateTime start, string extension)
 		{
-			return string.Format("{0:yyyy/MM/dd/yyyy-MM-dd [HH.mm.ss]}-1{1}", start, extension);
+			return string.Format("{0:yyyy/MM/dd}/{1}{2}", start, CameraManager.EventFileName(start, 1), extension);
 		}
 
 		[Fact]

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Threading;
 using Selrefen.Controls;
 using Selrefen.DirectShow;
 using Selrefen.Garrilin;
@@ -51,13 +52,21 @@ namespace Garrilin.Tests
 				Assert.True(SocketTests.WaitUntil(() => recorded != null), "no event was recorded");
 				cameras.CameraEventNotification -= ended;
 				_Recorded = recorded;
-				return new string[] { string.Format("{0:yyyy-MM-dd_HH.mm.ss}-{1}", _Recorded.StartTime, device.PrimaryKey),
+				return new string[] { FtpAction.SafeFtpPath(CameraManager.EventFileName(_Recorded.StartTime, device.PrimaryKey)),
 					ControlUtils.DateTimeToRelativeString(_Recorded.StartTime), ControlUtils.DurationText(_Recorded.Duration) };
 			}
 
 			public void Recycle()
 			{
 				_Recorded.IsRecycled = true;
+			}
+
+			// Whether the publisher's listing of the folder that holds the recorded event's files finds that event.
+			public bool Listed()
+			{
+				FrameQueue queue = new FrameQueue(_Recorded.Camera, new ManualResetEvent(false));
+				queue.RetrieveListing(Path.GetDirectoryName(_Recorded.VideoFileName));
+				return queue.PublishedEvents.Contains(_Recorded);
 			}
 		}
 
@@ -121,6 +130,21 @@ namespace Garrilin.Tests
 					run.Pump(100);
 					return Array.TrueForAll(shown, s => s() == published);
 				}), name + (published ? " was not published" : " stayed published"));
+		}
+
+		[Fact]
+		public void PublishersListingOfARecordedEventsFilesFindsTheEvent()
+		{
+			WebRun run = StartupTests.Start<WebRun>(Path.GetDirectoryName(ObjectStoreTests.TempPath("x")), StartupMode.StartHidden);
+			try
+			{
+				run.RecordNow();
+				Assert.True(run.Listed());
+			}
+			finally
+			{
+				run.Stop();
+			}
 		}
 
 		[Fact]

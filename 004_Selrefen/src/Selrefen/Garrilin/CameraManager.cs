@@ -7,8 +7,9 @@
  * motion above the camera's sensitivity, after its warm-up and lasting its minimum motion time,
  * records an event: the leading seconds before it, the frames while motion stays above the
  * continuing sensitivity and the trailing seconds after, into
- * <event folder>/yyyy/MM/dd/<yyyy-MM-dd [HH.mm.ss]-<device id>>.asf with a .jpg of the frame that
- * set it off. Record Now records until stopped. The manager's events are raised on the UI thread.
+ * <event folder>/yyyy/MM/dd/<yyyy-MM-dd [hh.mm.ssam|pm]-<device id>>.asf with a .jpg of the frame
+ * that set it off; the event starts at the whole second its name holds. Record Now records until
+ * stopped. The manager's events are raised on the UI thread.
  */
 using System;
 using System.Collections;
@@ -650,6 +651,15 @@ namespace Selrefen.Garrilin
 				StartRecording(s, camera, frame, s.Trigger, s.TriggerArea, false);
 		}
 
+		/// <summary>
+		/// The name, less its extension, of the files of an event of a device starting at a time, in the
+		/// form DataManager and the web publisher read back.
+		/// </summary>
+		public static string EventFileName(DateTime start, int deviceID)
+		{
+			return string.Format(CultureInfo.InvariantCulture, "{0:yyyy-MM-dd [hh.mm.ss}{1}]-{2}", start, start.Hour < 12 ? "am" : "pm", deviceID);
+		}
+
 		private void StartRecording(DeviceSession s, CameraInformation camera, Bitmap frame, byte[] snapshot, Rectangle area, bool manual)
 		{
 			object[] frames = s.Lead.ToArray();
@@ -660,12 +670,13 @@ namespace Selrefen.Garrilin
 			r.Device = s.Device;
 			r.Camera = camera;
 			r.Start = ((LeadFrame)frames[0]).Time;
+			r.Start = r.Start.AddTicks(-(r.Start.Ticks % TimeSpan.TicksPerSecond));
 			r.End = r.LastMotion = r.LastNotified = ((LeadFrame)frames[frames.Length - 1]).Time;
 			r.Area = area;
 			r.Manual = manual;
 
 			string folder = DataManager.EventPath(r.Start);
-			string name = Path.Combine(folder, string.Format(CultureInfo.InvariantCulture, "{0:yyyy-MM-dd [HH.mm.ss]}-{1}", r.Start, s.Device.PrimaryKey));
+			string name = Path.Combine(folder, EventFileName(r.Start, s.Device.PrimaryKey));
 			r.Video = name + ".asf";
 			r.Image = name + ".jpg";
 			// The loader removes day folders that hold no video: create the folder and the video together.

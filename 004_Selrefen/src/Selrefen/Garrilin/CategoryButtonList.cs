@@ -870,6 +870,12 @@ namespace Selrefen.Garrilin
             if (replacement != null) {
                 new EventTagMapping(tag, replacement);
             }
+            foreach (CameraEvent evt in ObjectCache.FindAll(typeof(CameraEvent))) {
+                if (evt.Tags.Contains(tag)) {
+                    evt.RemoveTag(tag);
+                    evt.AddTag(replacement);
+                }
+            }
 
             _Tags.Remove(tag);
             tag.Delete();

@@ -51,6 +51,7 @@ namespace Selrefen.Garrilin
 			// message
 			// 
 			this.message.Location = new System.Drawing.Point( 8, 8 );
+			this.message.Multiline = true;
 			this.message.Name = "message";
 			this.message.Size = new System.Drawing.Size( 320, 44 );
 			// 

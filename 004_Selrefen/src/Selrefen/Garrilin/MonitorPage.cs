@@ -1131,6 +1131,7 @@ namespace Selrefen.Garrilin {
 				if (listItem != null)
 					eventList.Items.Remove(listItem);
 				_ItemForEvent.Remove(e.CameraEvent);
+				UpdateEventStatus();
 				return;
 			}
 
@@ -1139,6 +1140,7 @@ namespace Selrefen.Garrilin {
 				// Called when an event first starts
 				dateSelector.EventInserted();
 				InsertItemForEvent(e.CameraEvent, false);
+				UpdateEventStatus();
 				return;
 			}
 
@@ -1158,6 +1160,7 @@ namespace Selrefen.Garrilin {
 			} else {
 				InsertItemForEvent(e.CameraEvent, false);
 			}
+			UpdateEventStatus();
 		}
 
 		private void RefreshCategoriesForEvent() {

@@ -490,7 +490,7 @@ namespace Selrefen.Garrilin {
 		private FtpActionQueue _ActionQueue;
 		private bool _EventsChanged;
 
-		private static Regex VideoFile = new Regex(@"(?<year>\d{4})-(?<month>\d{2})-(?<day>\d{2})(_|\s)\[?(?<hour>\d{2})\.(?<min>\d{2})\.(?<sec>\d{2})(?<ampm>[a|p]m)?\]?-(?<id>\d+)\.asf");
+		private static Regex VideoFile = new Regex(@"(?<year>\d{4})-(?<month>\d{2})-(?<day>\d{2})(_|\s)\[?(?<hour>\d{2})\.(?<min>\d{2})\.(?<sec>\d{2})(?<ampm>[a|p]m)\]?-(?<id>\d+)\.asf");
 		private static Regex ImageFile = new Regex(@"(?<year>\d{4})-(?<month>\d{2})-(?<day>\d{2})(_|\s)\[?(?<hour>\d{2})\.(?<min>\d{2})\.(?<sec>\d{2})(?<ampm>[a|p]m)\]?-(?<id>\d+)\.jpg");
 		private static Regex FrameFile = new Regex(@"Frame-(?<num>\d+)\.jpg");
 		
@@ -526,6 +526,8 @@ namespace Selrefen.Garrilin {
 		private static DateTime Compose(int year, int month, int day, int hour, int minute, int second, string ampm) {
 			if(ampm.ToLower() == "pm" && hour < 12)
 				hour += 12;
+			else if(ampm.ToLower() == "am" && hour == 12)
+				hour = 0;
 			return new DateTime(year, month, day, hour, minute, second);
 		}
 
