@@ -8,7 +8,8 @@
  * records an event: the leading seconds before it, the frames while motion stays above the
  * continuing sensitivity and the trailing seconds after, into
  * <event folder>/yyyy/MM/dd/<yyyy-MM-dd [hh.mm.ssam|pm]-<device id>>.asf with a .jpg of the frame
- * that set it off; the event starts at the whole second its name holds. Record Now records until stopped. The manager's events are raised on the UI thread.
+ * that set it off; the event starts at the whole second its name holds. Record Now records until
+ * stopped. The manager's events are raised on the UI thread.
  */
 using System;
 using System.Collections;
