@@ -323,6 +323,7 @@ namespace Garrilin.Tests
 			{
 				run.StoreRegistration("Made Up", "made.up@example.com", "MADEUPKEY0MADEUPKEY1MADEUPKEY2MADEUPKEY3ABA");
 				Assert.Equal("expired True, Record Now False, publishing False, registered False", run.Licence());
+				Assert.Equal("Publishing: Off", run.PublishingToggle());
 				Assert.Equal("Publishing: Off", run.TurnPublishing(true));
 				Assert.Equal("expired True, Record Now False, publishing False, registered False", run.Licence());
 			}

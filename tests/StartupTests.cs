@@ -113,6 +113,55 @@ namespace Garrilin.Tests
 				return Tabs() != null;
 			}
 
+			// Runs xdotool with args on the display while the program's message loop runs.
+			public void Keys(string args)
+			{
+				Process xdotool = Process.Start(new ProcessStartInfo("xdotool", args) { UseShellExecute = false });
+				while (!xdotool.HasExited)
+					Pump(50);
+			}
+
+			// Sets the hotkey's letter and the stealth password as the Setup tab does.
+			public void SetUp(char hotKey, string password)
+			{
+				Startup.StartupMain.Preferences.AssignHotKey(hotKey);
+				Startup.StartupMain.Preferences.StealthPassword = password;
+			}
+
+			// Presses the hotkey (keys, as xdotool names them) and types password into the stealth password
+			// prompt when it is asked; whether the main form shows then.
+			public bool HotKey(string keys, string password)
+			{
+				int ticks = 0;
+				using (Timer answer = new Timer())
+				{
+					answer.Interval = 100;
+					answer.Tick += delegate
+					{
+						foreach (Form f in new ArrayList(Application.OpenForms))
+						{
+							if (!f.Modal || ControlTests.Find<TextBox>(f, t => t.PasswordChar == '*') == null)
+								continue;
+							if (ticks++ == 0)
+							{
+								Process.Start("xdotool", "type \"" + password + "\"").WaitForExit();
+								Process.Start("xdotool", "key Return").WaitForExit();
+							}
+							else if (ticks == 30)
+								f.Close(); // the typed password did not arrive
+						}
+					};
+					answer.Start();
+					Keys("key " + keys);
+					return SocketTests.WaitUntil(() => Tabs() != null, 10);
+				}
+			}
+
+			public string PublishingToggle()
+			{
+				return ControlTests.Find<GelButton>(Startup.StartupMain.MainForm, b => b.Text.StartsWith("Publishing")).Text;
+			}
+
 			// Clicks the status strip's Publishing toggle so that the last click turns publishing on (or
 			// off); the toggle's text then.
 			public string TurnPublishing(bool on)
@@ -221,6 +270,26 @@ namespace Garrilin.Tests
 				Assert.Null(run.Tabs());
 				Assert.False(run.SecondStart("wrong"));
 				Assert.True(run.SecondStart("hide me"));
+			}
+			finally
+			{
+				run.Stop();
+			}
+		}
+
+		// Keys go to the window under the pointer: the middle of the screen, where the program's windows open.
+		[Fact]
+		public void StealthModeKeysHideTheProgramAndItsHotkeyBringsItBackForTheTypedPassword()
+		{
+			string basePath = Path.GetDirectoryName(ObjectStoreTests.TempPath("x"));
+			GarrilinRun run = Start(basePath, StartupMode.ShowMainForm);
+			try
+			{
+				run.SetUp('K', "hide me");
+				run.Keys("mousemove 640 512 keydown ctrl+alt+s sleep 0.5 keyup ctrl+alt+s");
+				Assert.Null(run.Tabs());
+				Assert.False(run.HotKey("super+y", "hide me"));
+				Assert.True(run.HotKey("super+k", "hide me"));
 			}
 			finally
 			{

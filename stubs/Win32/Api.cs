@@ -2,7 +2,8 @@
  * Stand-in for the Windows API (user32, gdi32, kernel32) under Mono, where P/Invoke into those libraries fails.
  * Each function the code calls keeps the caller's signature and does the nearest work through .NET and Mono:
  * painting and text through System.Drawing, windows through WinForms and Mono's own window layer (XplatUI),
- * named events through wait handles, file searches through System.IO and processes through System.Diagnostics.
+ * hotkeys through the X server (libX11), named events through wait handles, file searches through System.IO and
+ * processes through System.Diagnostics.
  * Under Mono, Graphics.GetHdc, Font.ToHfont and Bitmap.GetHbitmap hand out libgdiplus objects: Graphics.FromHdc
  * follows such a device context, and font and bitmap handles are read and freed through libgdiplus itself.
  */
@@ -395,10 +396,6 @@ namespace Win32
 		#endregion Images
 		#region Windows
 
-		const int WM_KEYDOWN = 0x0100;
-		const int WM_KEYUP = 0x0101;
-		const int WM_SYSKEYDOWN = 0x0104;
-		const int WM_SYSKEYUP = 0x0105;
 		const int WM_TIMER = 0x0113;
 		const int WM_HOTKEY = 0x0312;
 
@@ -431,59 +428,127 @@ namespace Win32
 			return true;
 		}
 
+		[DllImport("libX11.so.6")]
+		static extern IntPtr XOpenDisplay(IntPtr name);
+
+		[DllImport("libX11.so.6")]
+		static extern IntPtr XDefaultRootWindow(IntPtr display);
+
+		[DllImport("libX11.so.6")]
+		static extern int XKeysymToKeycode(IntPtr display, IntPtr keysym);
+
+		[DllImport("libX11.so.6")]
+		static extern int XGrabKey(IntPtr display, int keycode, uint modifiers, IntPtr window, bool ownerEvents, int pointerMode, int keyboardMode);
+
+		[DllImport("libX11.so.6")]
+		static extern int XUngrabKey(IntPtr display, int keycode, uint modifiers, IntPtr window);
+
+		[DllImport("libX11.so.6")]
+		static extern int XSync(IntPtr display, bool discard);
+
+		[DllImport("libX11.so.6")]
+		static extern int XPending(IntPtr display);
+
+		[DllImport("libX11.so.6")]
+		static extern int XNextEvent(IntPtr display, IntPtr e);
+
 		/// <summary>
-		/// A hotkey of this program: the key typed with its modifiers into any window of the program's thread posts
-		/// WM_HOTKEY to the window that registered it. A hotkey of the whole desktop would take the Windows shell.
+		/// The fields of an X key event that a hotkey reads.
 		/// </summary>
-		class HotKey : IMessageFilter
+		struct XKeyEvent
+		{
+			public int Type;
+			public IntPtr Serial;
+			public int SendEvent;
+			public IntPtr Display, Window, Root, Subwindow, Time;
+			public int X, Y, XRoot, YRoot;
+			public uint State;
+			public uint KeyCode;
+		}
+
+		const int KeyPress = 2;
+		// X's modifier masks: Shift, Control, Mod1 (Alt), Mod4 (Super, the Windows key); Caps Lock and Num Lock.
+		const uint ShiftMask = 1, LockMask = 2, ControlMask = 4, Mod1Mask = 8, Mod2Mask = 16, Mod4Mask = 64;
+
+		/// <summary>
+		/// A hotkey of the whole desktop: grabbed from the X server on the display's root window, with Caps Lock and
+		/// Num Lock either way, so that whatever window has the keyboard its press posts WM_HOTKEY to the window that
+		/// registered it.
+		/// </summary>
+		class HotKey
 		{
 			public IntPtr Window;
 			public int Id;
 			public HotKeyModifiers Modifiers;
-			public Keys Key;
+			public int Key;
+			public int KeyCode;
+			public uint State;
 
-			static bool _WinKeyDown;
-
-			public bool PreFilterMessage(ref System.Windows.Forms.Message m)
+			public void Grab(bool grab)
 			{
-				bool down = m.Msg == WM_KEYDOWN || m.Msg == WM_SYSKEYDOWN;
-				if (!down && m.Msg != WM_KEYUP && m.Msg != WM_SYSKEYUP)
-					return false;
-
-				Keys key = (Keys)(m.WParam.ToInt64() & 0xFFFF);
-				if (key == Keys.LWin || key == Keys.RWin)
-					_WinKeyDown = down;
-				if (!down || key != Key)
-					return false;
-
-				Keys keys = Control.ModifierKeys;
-				HotKeyModifiers held = _WinKeyDown ? HotKeyModifiers.MOD_WIN : 0;
-				if ((keys & Keys.Alt) != 0)
-					held |= HotKeyModifiers.MOD_ALT;
-				if ((keys & Keys.Control) != 0)
-					held |= HotKeyModifiers.MOD_CONTROL;
-				if ((keys & Keys.Shift) != 0)
-					held |= HotKeyModifiers.MOD_SHIFT;
-				if (held != Modifiers)
-					return false;
-
-				PostMessage(Window, WM_HOTKEY, Id, (int)Key << 16 | (int)Modifiers);
-				return true;
+				foreach (uint locks in new uint[] { 0, LockMask, Mod2Mask, LockMask | Mod2Mask })
+				{
+					if (grab)
+						XGrabKey(_Display, KeyCode, State | locks, XDefaultRootWindow(_Display), false, 1, 1);
+					else
+						XUngrabKey(_Display, KeyCode, State | locks, XDefaultRootWindow(_Display));
+				}
+				XSync(_Display, false);
 			}
 		}
 
 		static Hashtable _HotKeys = new Hashtable();
+		static IntPtr _Display;
+		static IntPtr _Event = Marshal.AllocHGlobal(24 * 8);
+		static System.Windows.Forms.Timer _HotKeyTimer;
+
+		/// <summary>
+		/// Reads the presses of the grabbed keys from this program's own connection to the X server.
+		/// </summary>
+		static void ReadHotKeys(object sender, EventArgs e)
+		{
+			while (XPending(_Display) > 0)
+			{
+				XNextEvent(_Display, _Event);
+				XKeyEvent key = (XKeyEvent)Marshal.PtrToStructure(_Event, typeof(XKeyEvent));
+				if (key.Type != KeyPress)
+					continue;
+				foreach (HotKey hotKey in _HotKeys.Values)
+				{
+					if (hotKey.KeyCode == key.KeyCode && hotKey.State == (key.State & (ShiftMask | ControlMask | Mod1Mask | Mod4Mask)))
+						PostMessage(hotKey.Window, WM_HOTKEY, hotKey.Id, hotKey.Key << 16 | (int)hotKey.Modifiers);
+				}
+			}
+		}
 
 		public static bool RegisterHotKey(IntPtr hwnd, int id, HotKeyModifiers modifiers, int virtualKey)
 		{
 			UnregisterHotKey(hwnd, id);
+			if (_Display == IntPtr.Zero)
+			{
+				_Display = XOpenDisplay(IntPtr.Zero);
+				_HotKeyTimer = new System.Windows.Forms.Timer();
+				_HotKeyTimer.Interval = 50;
+				_HotKeyTimer.Tick += new EventHandler(ReadHotKeys);
+				_HotKeyTimer.Start();
+			}
 			HotKey hotKey = new HotKey();
 			hotKey.Window = hwnd;
 			hotKey.Id = id;
 			hotKey.Modifiers = modifiers;
-			hotKey.Key = (Keys)virtualKey;
+			hotKey.Key = virtualKey;
+			// The keysyms of letters and digits are their lower-case characters.
+			hotKey.KeyCode = XKeysymToKeycode(_Display, new IntPtr(char.ToLower((char)virtualKey)));
+			if ((modifiers & HotKeyModifiers.MOD_SHIFT) != 0)
+				hotKey.State |= ShiftMask;
+			if ((modifiers & HotKeyModifiers.MOD_CONTROL) != 0)
+				hotKey.State |= ControlMask;
+			if ((modifiers & HotKeyModifiers.MOD_ALT) != 0)
+				hotKey.State |= Mod1Mask;
+			if ((modifiers & HotKeyModifiers.MOD_WIN) != 0)
+				hotKey.State |= Mod4Mask;
+			hotKey.Grab(true);
 			_HotKeys[hwnd + "/" + id] = hotKey;
-			Application.AddMessageFilter(hotKey);
 			return true;
 		}
 
@@ -493,7 +558,7 @@ namespace Win32
 			if (hotKey == null)
 				return false;
 			_HotKeys.Remove(hwnd + "/" + id);
-			Application.RemoveMessageFilter(hotKey);
+			hotKey.Grab(false);
 			return true;
 		}
 

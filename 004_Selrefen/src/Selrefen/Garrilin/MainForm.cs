@@ -54,7 +54,7 @@ namespace Selrefen.Garrilin {
             StartupMain.Preferences.WebPublishingEnabledChanged += Preferences_WebPublishingEnabledChanged;
             statusPanel1.Monitoring = StartupMain.CameraManager.IsMonitoring;
             statusPanel1.Notifications = StartupMain.NotifyManager.Enabled;
-            statusPanel1.Publishing = StartupMain.Preferences.WebPublishingEnabled;
+            statusPanel1.Publishing = StartupMain.CameraManager.WebManager.Enabled;
             
             StartPosition = FormStartPosition.Manual;
             Rectangle rc = Screen.PrimaryScreen.WorkingArea;

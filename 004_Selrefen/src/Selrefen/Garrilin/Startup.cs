@@ -267,10 +267,16 @@ namespace Selrefen.Garrilin
 		#region Stealth Mode
 
 		/// <summary>
-		/// Hides every sign of Garrilin until the hotkey or a later start brings it back.
+		/// Hides every sign of Garrilin until the hotkey or a later start brings it back; entered from a
+		/// key, only once its modifier keys are released, so that their release still reaches Garrilin.
 		/// </summary>
 		public void EnterStealthMode()
 		{
+			while (Control.ModifierKeys != Keys.None)
+			{
+				Application.DoEvents();
+				System.Threading.Thread.Sleep(10);
+			}
 			_Stealth = true;
 			LiveViewShowing = false;
 			if (_MainForm != null)
