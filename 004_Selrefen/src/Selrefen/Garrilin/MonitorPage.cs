@@ -1457,6 +1457,8 @@ namespace Selrefen.Garrilin {
 		}
 
 		private void categories_CategoriesChanged(object sender, EventArgs e) {
+			if (!assignCategories.Pushed)
+				RefreshEvents();
 			RefreshPreview();
 		}
 
