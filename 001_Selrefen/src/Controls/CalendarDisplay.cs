@@ -108,10 +108,10 @@ namespace Selrefen.Controls
 
 
 		protected bool ShouldSerializeHighlightColor()   {
-			return _HighlightColor !=Color.Orange;
+			return _HighlightColor !=SystemColors.Highlight;
 		}
 		protected void ResetHighlightColor()     {
-			HighlightColor=Color.Orange;
+			HighlightColor=SystemColors.Highlight;
 		}
 		public Color HighlightColor
 		{
@@ -209,7 +209,7 @@ namespace Selrefen.Controls
 					month-=12;
 					year++;
 				}
-				return new DateTime(year, month, 1);
+				return new DateTime(year, month, 1).AddDays(-1);
 			}
 		}
 		/// <summary>Calculates the display rectangle of a given date.
@@ -296,7 +296,8 @@ namespace Selrefen.Controls
 					break;
 
 				case Keys.Up:
-					SelectedDate=_FirstSelectedDate.AddDays(-7);
+					if(_FirstSelectedDate>=DateTime.MinValue.AddDays(7))
+						SelectedDate=_FirstSelectedDate.AddDays(-7);
 					break;
 
 				case Keys.Shift|Keys.Down:
@@ -312,7 +313,8 @@ namespace Selrefen.Controls
 					break;
 
 				case Keys.Left:
-					SelectedDate=_FirstSelectedDate.AddDays(-1);
+					if(_FirstSelectedDate>DateTime.MinValue)
+						SelectedDate=_FirstSelectedDate.AddDays(-1);
 					break;
 
 				case Keys.Shift|Keys.Right:
@@ -429,7 +431,7 @@ namespace Selrefen.Controls
 			{
 				value=value.Date;
 
-				if(value!=_SelectedDate) {
+				if(value!=_SelectedDate || _FirstSelectedDate!=_LastSelectedDate) {
 					_FirstSelectedDate=_LastSelectedDate=_SelectedDate=value;
 					StartMonth=_SelectedDate;
 					Invalidate();
