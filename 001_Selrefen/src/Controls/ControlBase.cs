@@ -171,7 +171,7 @@ namespace Selrefen.Controls
 					ex, false
 					);
 			}
-			else
+			else if ( _PaintExceptionCount < 5 )
 			{
 				GlobalExceptionHandler.LogException( 
 					string.Format(@"Error in paint for {0}", this.GetType().Name),
