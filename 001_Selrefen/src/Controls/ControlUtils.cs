@@ -23,7 +23,7 @@ namespace Selrefen.Controls
 		}
 		static ControlUtils()
 		{
-			_IsXP = System.Environment.OSVersion.Version.Major >= 5 && System.Environment.OSVersion.Version.Minor >= 1;
+			_IsXP = System.Environment.OSVersion.Version.Major > 5 || (System.Environment.OSVersion.Version.Major == 5 && System.Environment.OSVersion.Version.Minor >= 1);
 		}
 
 		public static bool IsXP
@@ -210,7 +210,7 @@ namespace Selrefen.Controls
 		{
 			g.CompositingMode = CompositingMode.SourceOver;
 			
-			bool center = (flags & (DrawTextFlags.DT_SINGLELINE|DrawTextFlags.DT_VCENTER)) != 0;
+			bool center = (flags & DrawTextFlags.DT_VCENTER) != 0;
 
 			IntPtr hdc = g.GetHdc();
 			try
@@ -716,9 +716,11 @@ namespace Selrefen.Controls
 			IntPtr lowerWindow = Api.ChildWindowFromPoint( cntrlWindow, clientPoint );
 			while( lowerWindow != IntPtr.Zero && lowerWindow != cntrlWindow )
 			{
+				Control lowerCntrl = Control.FromHandle( lowerWindow );
+				if( lowerCntrl == null ) break;
 				cntrlWindow = lowerWindow;
 				screenPoint = cntrl.PointToScreen( clientPoint );
-				cntrl = Control.FromHandle( lowerWindow );
+				cntrl = lowerCntrl;
 
 				clientPoint = cntrl.PointToClient( screenPoint );
 
