@@ -282,6 +282,7 @@ namespace Selrefen.Controls {
                 case PictureBoxSizeMode.CenterImage:
                     _ImageRect = new Rectangle((ClientSize.Width - size.Width) / 2, (ClientSize.Height - size.Height) / 2, size.Width, size.Height);
                     break;
+                case PictureBoxSizeMode.Zoom:
                 case PictureBoxSizeMode.StretchImage:
                     proportion = Math.Min(ClientSize.Width / (double)size.Width, ClientSize.Height / (double)size.Height);
                     newWidth = (int)Math.Floor(size.Width * proportion);
