@@ -143,7 +143,7 @@ namespace Selrefen.Controls {
 
 			Rectangle rect = Bounds;
 			if(_AutoSize && height != rect.Height && CanChangeHeight) height = PreferredHeight;
-			if(_AutoSize && width != rect.Width && CanChangeWidth) width = _PreferredWidth;
+			if(_AutoSize && width != rect.Width && CanChangeWidth) width = PreferredWidth;
 			
 			base.SetBoundsCore(x, y, width, height, specified);
 		}
@@ -195,6 +195,7 @@ namespace Selrefen.Controls {
 				if(value != _Multiline) {
 					_Multiline = value;
 					AdjustSize();
+					Invalidate();
 				}
 			}
 		}
