@@ -112,10 +112,10 @@ namespace Selrefen.Controls
 
 		private void BrushChanged()
 		{
-			// In Transparent mode the cached brush is kept and no notification is sent.
+			// In Transparent mode the cached brush is discarded but no notification is sent.
+			DisposeBrush();
 			if(this.BackgroundMode == BackgroundMode.Transparent)
 				return;
-			DisposeBrush();
 			this.NotifyBackgroundChanged();
 			
 		}
@@ -172,8 +172,7 @@ namespace Selrefen.Controls
 				if (value != this._FirstColor)
 				{
 					this._FirstColor = value;
-					if(this.BackgroundMode != BackgroundMode.Transparent)
-						this.BrushChanged();
+					this.BrushChanged();
 				}
 			}
 		}
@@ -183,7 +182,7 @@ namespace Selrefen.Controls
 		}
 		protected void ResetFirstColor()
 		{
-			this._FirstColor = SystemColors.ControlDark;
+			this.FirstColor = SystemColors.ControlDark;
 		}
 
 		public Color SecondColor
@@ -194,8 +193,7 @@ namespace Selrefen.Controls
 				if (value != this._SecondColor)
 				{
 					this._SecondColor = value;
-					if(this.BackgroundMode != BackgroundMode.Transparent)
-						this.BrushChanged();
+					this.BrushChanged();
 				}
 			}
 		}
@@ -205,7 +203,7 @@ namespace Selrefen.Controls
 		}
 		protected void ResetSecondColor()
 		{
-			this._SecondColor = SystemColors.ControlLight;
+			this.SecondColor = SystemColors.ControlLight;
 		}
 		[DefaultValue(90)]
 		public int Angle
@@ -216,7 +214,7 @@ namespace Selrefen.Controls
 				if (value != this._Angle)
 				{
 					this._Angle = value;
-					if(this.BackgroundMode != BackgroundMode.Transparent && !this._UseBackColor)
+					if(!this._UseBackColor)
 						this.BrushChanged();
 				}
 			}
