@@ -481,6 +481,7 @@ namespace Selrefen.Controls
             if ( e.Button == MouseButtons.Left ) {
                 _Down = ClientRectangle.Contains(e.X, e.Y);
                 _Highlighted = _Down;
+                Invalidate();
             }
             base.OnMouseMove (e);
         }
