@@ -705,6 +705,10 @@ namespace Selrefen.Controls
         {
             if (tab == null) return;
             InnerList.Remove(tab);
+            if (_Owner.ActiveTab == tab) _Owner.ActiveTab = Count > 0 ? this[0] : null;
+            if (_Owner.Controls.Contains(tab)) _Owner.Controls.Remove(tab);
+            _Owner.RecalcTabSizes(null);
+            _Owner.RedrawTabs();
         }
 
         protected override void OnInsert(int index, object value)
