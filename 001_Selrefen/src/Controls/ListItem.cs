@@ -87,7 +87,7 @@ namespace Selrefen.Controls {
 					_Hovered = value;
 					// Only becoming hovered is passed to the view; losing hover just triggers a
 					// repaint.
-					if (value) {
+					if (value && _Owner != null && _Owner.Owner != null) {
 						_Owner.Owner.Hovered = this;
 					}
 					Changed(null);
