@@ -58,7 +58,9 @@ namespace Selrefen.Controls {
 				return (ListViewColumn)InnerList[index];
 			}
 			set {
+				((ListViewColumn)InnerList[index]).SetOwner(null);
 				InnerList[index] = value;
+				value.SetOwner(this);
 			}
 		}
 
