@@ -27,10 +27,10 @@ namespace Selrefen.Controls {
 
 				// Turning multi-select off keeps only the first selected row. The loop stops at
 				// index 1 and walks backwards so the remaining indexes stay valid, and each
-				// RemoveAt goes through OnRemove, which unselects the row.
+				// row leaves through Remove, which unselects it.
 				if (!_AllowMultiSelect) {
 					for (int i = InnerList.Count - 1; i > 0; i--) {
-						RemoveAt(i);
+						Remove((ListItem)InnerList[i]);
 					}
 				}
 			}
@@ -107,8 +107,9 @@ namespace Selrefen.Controls {
 			base.OnClear();
 		}
 
-		protected override void OnInsert(int index, object value) {
-			if (InnerList.IndexOf(value) >= 0) {
+		protected override void OnInsertComplete(int index, object value) {
+			if (InnerList.IndexOf(value) != index || InnerList.LastIndexOf(value) != index) {
+				InnerList.RemoveAt(index);
 				return;
 			}
 			
@@ -116,7 +117,7 @@ namespace Selrefen.Controls {
 			// Rows inserted through the IList interface are marked selected here.
 			item.Selected = true;
 
-			base.OnInsert(index, item);
+			base.OnInsertComplete(index, item);
 		}
 
 		protected override void OnRemove(int index, object value) {
