@@ -40,8 +40,9 @@ namespace Selrefen.Interop
 				ad.DownloadError += new DownloadErrorEventHandler(UpdatesError);
 				ad.StartStream(new MemoryStream());
 			}
-			catch
+			catch (Exception ex)
 			{
+				ReportUpdateFailed(ex.Message);
 			}
 		}
 		private static void UnhookDownloader(object sender)
