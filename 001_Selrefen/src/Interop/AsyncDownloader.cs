@@ -166,7 +166,10 @@ namespace Selrefen.Interop
 		private void OnTimeout(object sender, EventArgs e)
 		{
 			_TimeoutTimer.Stop();
-			_Download.Abort();
+			if (_Download != null)
+				_Download.Abort();
+			else if (_DownloadResponse != null)
+				_DownloadResponse.Close();
 		}
 
 		#endregion
@@ -318,9 +321,12 @@ namespace Selrefen.Interop
 			catch(Exception clue)
 			{
 				_Invoker.AsyncInvoke(new DownloadErrorInvoker(OnDownloadError), new DownloadErrorEventArgs(clue, _LocalStream));
+				return;
 			}
-			if (read > 0 || _TotalRead < _TotalSize)
+			if (read > 0)
 				StartNextChunk();
+			else if (_TotalRead < _TotalSize)
+				_Invoker.AsyncInvoke(new DownloadErrorInvoker(OnDownloadError), new DownloadErrorEventArgs(new IOException("The connection was closed before the download was complete."), _LocalStream));
 			else
 			{
 				// We're done downloading.
