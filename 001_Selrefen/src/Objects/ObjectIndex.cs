@@ -276,8 +276,8 @@ namespace Selrefen.Objects {
                 _ByValue[value] = list;
             }
 
-            // Return what was found, which could be the empty list.
-            return list.List;
+            // Return a copy of what was found, which could be the empty list.
+            return new ArrayList(list.List);
         }
         
         /// <summary>
@@ -345,6 +345,7 @@ namespace Selrefen.Objects {
 
             // Remove it.
             list.List.Remove(o);
+            _ByObject.Remove(o);
 
             // Remove the list, if theres nothing left in it.
             if (list.List.Count == 0)
