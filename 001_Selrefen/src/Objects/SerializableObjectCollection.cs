@@ -82,6 +82,9 @@ namespace Selrefen.Objects
 		{
 			OnItemRemoved((SerializableObject) oldValue);
 			OnItemAdded((SerializableObject) newValue);
+			if (newValue != oldValue) {
+				((SerializableObject) oldValue).Delete();
+			}
 			MarkDirty();
 			base.OnSetComplete (index, oldValue, newValue);
 		}		
