@@ -97,6 +97,18 @@ namespace Garrilin.Tests
 		}
 
 		[Fact]
+		public void SavingAgainReplacesALongerTempFileLeftByAnEarlierSave()
+		{
+			UserAccount dee = new UserAccount("TempDee");
+			string file = Save(dee);
+			File.WriteAllText(Path.ChangeExtension(file, ".temp"), new string('x', 100000));
+			XmlSaver saver = new XmlSaver();
+			saver.AddObject(dee);
+			saver.Save(file);
+			Assert.Equal("TempDee", ((UserAccount)Assert.Single(Reload(file, dee))).Name);
+		}
+
+		[Fact]
 		public void AFileCutShortLoadsNothing()
 		{
 			UserAccount dan = new UserAccount("BrokenDan");

@@ -280,7 +280,7 @@ namespace Selrefen.Objects
             if( saveAsTemp )
                 fileTemp = Path.ChangeExtension( fileTemp, ".temp" );
             bool saved = false;
-            using( FileStream fs = File.OpenWrite( fileTemp ) )
+            using( FileStream fs = File.Create( fileTemp ) )
             {
                 saved = Save( fs );
             }
