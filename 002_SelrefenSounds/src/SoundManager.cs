@@ -188,6 +188,7 @@ namespace Selrefen.Sounds
 
 			byte[] buf = new byte[stream.Length];
 			stream.Read(buf, 0, buf.Length);			
+			stream.Close();
 			return buf;
 		}		
 
@@ -205,6 +206,7 @@ namespace Selrefen.Sounds
 			}
 			byte[] buf = new byte[stream.Length];
 			stream.Read(buf, 0, buf.Length);			
+			stream.Close();
 			return buf;
 		}		
 	}
