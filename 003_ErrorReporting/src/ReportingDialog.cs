@@ -72,6 +72,8 @@ namespace ErrorReporting
 		{
 			if( disposing )
 			{
+				if (_Report != null)
+					CloseReport();
 				if(components != null)
 				{
 					components.Dispose();
@@ -397,6 +399,7 @@ namespace ErrorReporting
 				action.Text = "Start";
 				details.Text = "Click Start to send the error report to the Garrilin development team.";
 				progress.Value = 0;
+				progress.Visible = false;
 			}		
 		}
 
