@@ -347,6 +347,7 @@ namespace Selrefen.Controls
 		public void Sort()
 		{
 			this.InnerList.Sort();
+			_Owner.InnerItems.Sort();
 		}
 
 		public int IndexOf(UserItem item)
