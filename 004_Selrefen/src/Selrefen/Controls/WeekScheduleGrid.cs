@@ -209,7 +209,7 @@ namespace Selrefen.Controls {
 		}
 
 		public static string TimeString(TimeSpan startTime, TimeSpan endTime) {
-			if (startTime.Hours < 12 && endTime.Hours >= 12)
+			if ((startTime.Hours < 12) != (endTime.Hours < 12))
 				return String.Format("{0} - {1}", TimeString(startTime, true), TimeString(endTime, true));
 			return String.Format("{0} - {1}", TimeString(startTime, false), TimeString(endTime, true));
 		}
