@@ -226,7 +226,7 @@ namespace Selrefen.Controls{
 			// such as over the hour labels, are forwarded with negative coordinates.
 			if(p.X < _Grid.Width && p.Y < _Grid.Height)
 			{
-				_ContainsMouse = false;
+				_ContainsMouse = true;
 				MouseEventArgs newe = new MouseEventArgs(e.Button, e.Clicks, p.X, p.Y, e.Delta);
 				_Grid.HandleMouseDown(newe);
 			}			
