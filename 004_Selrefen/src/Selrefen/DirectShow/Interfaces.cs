@@ -128,7 +128,7 @@ namespace Selrefen.DirectShow
 		void SetFormat([In, MarshalAs(UnmanagedType.LPStruct)] AMMediaType pmt);
 
 		// return the current media type
-		void GetFormat([Out, MarshalAs(UnmanagedType.LPStruct)] AMMediaType pmt);
+		void GetFormat([Out, MarshalAs(UnmanagedType.LPStruct)] out AMMediaType pmt);
 
 		// returns the number of stream capabilities structures
 		// returns the size in bytes of the stream structure
@@ -336,7 +336,7 @@ namespace Selrefen.DirectShow
 		/// </summary>
 		[MethodImpl(MethodImplOptions.PreserveSig)]
 		int Next(int cPins, 
-			[Out, MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 1)] out IntPtr[] ppPins, 
+			[Out, MarshalAs(UnmanagedType.LPArray, SizeParamIndex = 2)] out IntPtr[] ppPins, 
 			out int pcFetched);
 		
 		[MethodImpl(MethodImplOptions.PreserveSig)]
