@@ -401,10 +401,10 @@ namespace Selrefen.Garrilin
 		}
 
 		/// <summary>
-		/// OK is enabled when the setup option is checked or a camera is selected in the list.
+		/// OK is enabled when the setup or don't-monitor option is checked or a camera is selected in the list.
 		/// </summary>
 		private void UpdateOk() {
-			ok.Enabled = (setupCamera.Checked || cameraInfos.SelectedIndex >= 0);
+			ok.Enabled = (setupCamera.Checked || dontMonitor.Checked || cameraInfos.SelectedIndex >= 0);
 		}
 
 		private void reassign_CheckedChanged(object sender, System.EventArgs e) {
@@ -418,6 +418,7 @@ namespace Selrefen.Garrilin
 
 		private void dontMonitor_CheckedChanged(object sender, System.EventArgs e) {
 			cameraInfos.BackColor = SystemColors.Control;
+			UpdateOk();
 		}
 
 		/// <summary>
