@@ -515,7 +515,7 @@ namespace Selrefen.Garrilin
                 ScrollLeft();
             }
 
-            while (button.Left > _Client.Width) {
+            while (button.Left >= _Client.Width) {
                 ScrollRight();
             }
         }
@@ -880,7 +880,8 @@ namespace Selrefen.Garrilin
             _Tags.Remove(tag);
             tag.Delete();
 
-            Controls.Remove(button);
+            _Client.Controls.Remove(button);
+            _Reverse.Remove(tag);
             button.Dispose();
 
             OnCategoriesChanged(EventArgs.Empty);
