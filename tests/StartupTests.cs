@@ -183,6 +183,12 @@ namespace Garrilin.Tests
 				main.CameraManager.StopAllMonitoring();
 			}
 
+			// Text put into the Setup tab's days box, as a paste from its menu puts it.
+			public void PasteAutoDeleteDays(string text)
+			{
+				ControlTests.Find<TextBox>(Startup.StartupMain.MainForm, t => t.Name == "oldDays").Text = text;
+			}
+
 			public string Settings()
 			{
 				Startup main = Startup.StartupMain;
@@ -216,6 +222,7 @@ namespace Garrilin.Tests
 			{
 				Assert.Equal("Setup Monitor* Notify Archive", run.Tabs());
 				run.ChangeSettings();
+				run.PasteAutoDeleteDays("1x");
 				settings = run.Settings();
 			}
 			finally

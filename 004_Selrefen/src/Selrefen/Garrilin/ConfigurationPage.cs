@@ -1393,7 +1393,15 @@ namespace Selrefen.Garrilin
 
         private void oldDays_TextChanged(object sender, System.EventArgs e)
         {
-            int days = Utils.IsEmpty(oldDays.Text) ? 0 : int.Parse(oldDays.Text);
+            int days;
+            try
+            {
+                days = Utils.IsEmpty(oldDays.Text) ? 0 : int.Parse(oldDays.Text);
+            }
+            catch (FormatException)
+            {
+                return;
+            }
 
             Startup.StartupMain.Preferences.AutoDeleteDays = days;
 
@@ -1439,6 +1447,8 @@ namespace Selrefen.Garrilin
 
                     return;
                 }
+
+            diskUsage.SecondaryValue = DiskUsageSettings.Length - 1;
         }
 
 
