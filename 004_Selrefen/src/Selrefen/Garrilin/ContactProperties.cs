@@ -460,7 +460,7 @@ namespace Selrefen.Garrilin
         #region Height Handling
         protected override void ScaleCore(float dx, float dy)
         {
-            _Height = (int)Math.Round(_Height * dx);
+            _Height = (int)Math.Round(_Height * dy);
             base.ScaleCore (dx, dy);
         }
 
@@ -517,7 +517,7 @@ namespace Selrefen.Garrilin
                             // Pick closest larger attachment size limit
                             for (int x = 0; x < AttachmentLimitValues.Length; x++)
                             {
-                                if (_Account.AttachmentLimit <= AttachmentLimitValues[x])
+                                if (AttachmentLimitValues[x] == 0 || _Account.AttachmentLimit <= AttachmentLimitValues[x])
                                 {
                                     attachmentLimit.Value = x;
                                     break;
@@ -736,6 +736,9 @@ namespace Selrefen.Garrilin
         private void attachmentLimit_ValueChanged(object sender, EventArgs e)
         {
             attachmentLimitText.Text = AttachmentLimits[attachmentLimit.Value];
+
+            if (_Updating || _Account == null || _Account == UserAccount.Guest)
+                return;
 
             if (attachmentLimit.Value >= AttachmentLimits.Length)
                 _Account.AttachmentLimit = 0;
