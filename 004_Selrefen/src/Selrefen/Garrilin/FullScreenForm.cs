@@ -404,7 +404,7 @@ namespace Selrefen.Garrilin
 
 				_Event = value;
 				IntPtr tmpHandle = Video.Handle;
-				if (Video.FileName != _Event.VideoFileName)
+				if (_Event != null && Video.FileName != _Event.VideoFileName)
 				{
 					Video.Stop();
 					Video.FileName = _Event.VideoFileName;
@@ -478,6 +478,9 @@ namespace Selrefen.Garrilin
 
 		private void stopVideo_Click(object sender, System.EventArgs e)
 		{
+			if (_Video == null)
+				return;
+
 			_Video.Stop();
 			UpdatePlayButton ();
 			Video.Position = 0;
