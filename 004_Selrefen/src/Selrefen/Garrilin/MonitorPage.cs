@@ -1529,7 +1529,7 @@ namespace Selrefen.Garrilin {
 			for (int n = 0; n < events.Count; n++) {
 				CameraEvent evt = (CameraEvent)events[n];
 				totalSize += evt.VideoSize;
-				if (!alreadyAskedLimit && totalSize > MaximumAttachmentSize && events.Count > 1) {
+				if (!alreadyAskedLimit && totalSize > MaximumAttachmentSize && events.Count > 1 && n > 0) {
 					alreadyAskedLimit = true;
 					if (MessageBox.Show("Many email servers do not allow email messages that exceed 5MB in size.\r\nDo you want to send a message with just the first 5MB of events that you selected?", "Email Attachment Warning", MessageBoxButtons.YesNo, MessageBoxIcon.Warning) == DialogResult.Yes) {
 						totalSize -= evt.VideoSize;
@@ -1644,6 +1644,8 @@ namespace Selrefen.Garrilin {
 			evt.IsRecycled = !trash.Pushed;
 			movieControl.DisplayEvent = null;
 			eventList.Items.Remove(item);
+			dateSelector.EventsDeleted();
+			UpdateEventStatus();
 			if (!autoPlay.Pushed) {
 				if (playing)
 					movieControl.Play();
