@@ -665,14 +665,14 @@ namespace Selrefen.Garrilin {
                 this.selectedCamera.Text = (device == null) ? "No camera selected. " : string.Format("Schedules - {0}", device.Camera.Name);
 
                 UserAccount account = contactList2.SelectedAccount;
-                if (account == null) return;
-
-                CameraInformation selectedCamera = (cameraSelector1.SelectedDevice == null) ? null : cameraSelector1.SelectedDevice.Camera;
+                if (account != null) {
+                    CameraInformation selectedCamera = (cameraSelector1.SelectedDevice == null) ? null : cameraSelector1.SelectedDevice.Camera;
                 
-                foreach (UserNotificationSchedule schedule in account.Schedules) {
-                    if (schedule.Camera == null || schedule.Camera == selectedCamera) {
-                        if (schedule.Camera != null || userChanged) {  // add allCameraSchedules only if the user account changed 
-                            AddViewForSchedule(existingViews, schedule);
+                    foreach (UserNotificationSchedule schedule in account.Schedules) {
+                        if (schedule.Camera == null || schedule.Camera == selectedCamera) {
+                            if (schedule.Camera != null || userChanged) {  // add allCameraSchedules only if the user account changed 
+                                AddViewForSchedule(existingViews, schedule);
+                            }
                         }
                     }
                 }
@@ -779,15 +779,13 @@ namespace Selrefen.Garrilin {
         }
 
         private void NotifyManager_UserConnected(object sender, UserAccountEventArgs e) {
-            if (e.Account == contactList2.SelectedAccount) {
-                PopulateConnections();
-            }
+            PopulateConnections();
+            UpdateUserWarning();
         }
 
         private void NotifyManager_UserDisconnected(object sender, UserAccountEventArgs e) {
-            if (e.Account == contactList2.SelectedAccount) {
-                PopulateConnections();
-            }
+            PopulateConnections();
+            UpdateUserWarning();
         }
 
         private void miDisconnect_Click(object sender, EventArgs e) {
