@@ -242,12 +242,38 @@ namespace Selrefen.Garrilin
 			}
 			// EndNextFormat runs as the completion callback of this request, not on the form's own
 			// event handlers.
-			_CurrentTest.BeginGetResponse(new AsyncCallback(EndNextFormat), null);
+			_CurrentTest.BeginGetResponse(new AsyncCallback(EndNextFormat), _CurrentTest);
+		}
+
+		private void ReleaseResponse(IAsyncResult result)
+		{
+			try
+			{
+				((System.Net.HttpWebRequest)result.AsyncState).EndGetResponse(result).Close();
+			}
+			catch
+			{}
 		}
 		
 		private void EndNextFormat(IAsyncResult result)
 		{
-			if (_Cancelling) return;
+			if (_Cancelling)
+			{
+				ReleaseResponse(result);
+				return;
+			}
+			if (InvokeRequired)
+			{
+				try
+				{
+					BeginInvoke(new AsyncCallback(EndNextFormat), new object[] { result });
+				}
+				catch (InvalidOperationException)
+				{
+					ReleaseResponse(result);
+				}
+				return;
+			}
 
 			try
 			{
