@@ -242,7 +242,10 @@ namespace Selrefen.Garrilin
 
                 try
                 {
-                    return new Bitmap(stream);
+                    using (Bitmap source = new Bitmap(stream))
+                    {
+                        return new Bitmap(source);
+                    }
                 }
                 catch
                 {
