@@ -298,7 +298,7 @@ namespace Selrefen.Garrilin {
 							string fullPath = prefs.LocalWebPath;
 
 							FrameQueue queue = this.QueueForCamera(camera);
-							queue.Execute(fullPath, !this._Template.Initialized);
+							queue.Execute(fullPath, this._Template != null && !this._Template.Initialized);
 							if(queue.EventsChanged)
 								force = true;
 							if(this._StopThread.WaitOne(0,false))
@@ -326,7 +326,7 @@ namespace Selrefen.Garrilin {
 								this._CurrentSession.CurrentDirectory = rootDir;
 
 								FrameQueue queue = this.QueueForCamera(camera);
-								queue.Execute(this._CurrentSession, !this._Template.Initialized);
+								queue.Execute(this._CurrentSession, this._Template != null && !this._Template.Initialized);
 								if(queue.EventsChanged)
 									force = true;
 								if(this._StopThread.WaitOne(0,false))
@@ -728,8 +728,10 @@ namespace Selrefen.Garrilin {
 					int index;
 					foreach(CameraEvent evt in toAdd) {
 						index = this._Events.BinarySearch(evt);
-						if(index < 0)
+						if(index < 0) {
 							this.WebAddEvent(evt);
+							this._Events.Sort();
+						}
 					}
 				}
 			}
