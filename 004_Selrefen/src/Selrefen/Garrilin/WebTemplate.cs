@@ -749,12 +749,18 @@ namespace Selrefen.Garrilin
 			ArrayList Recent = (ArrayList)tag;
 			if (Recent.Count < 1)
 				return;
+			int pp = 0;
 			
             for (int e = 1; e < Recent.Count; e++)
 			{
 				CameraFrame ev = (CameraFrame)Recent[e];
 				result.Append(ReplaceAll(innerContent,
 					"SnapshotImage", ev.Camera.Camera.PublishingFolder + "/" + ev.Filename));
+				if (count > 0)
+				{
+					if (++pp == count)
+						break;
+				}
 			}
 		}
 	}
