@@ -226,12 +226,13 @@ namespace Selrefen.Garrilin {
 			}
 
 			TimeSpan span = DateTime.Now.TimeOfDay;
-			double spanms = span.Add(TimeSpan.FromHours(-Math.Floor(span.TotalHours))).TotalMilliseconds;
+			double spanms = TimeSpan.FromHours(1).TotalMilliseconds - span.Add(TimeSpan.FromHours(-Math.Floor(span.TotalHours))).TotalMilliseconds;
 			if(spanms < 1000) {
 				updateContacts.Interval = 2160000 * 50; // 30 hours * 60 minutes/hr * 60 seconds/min * 1000 ms/second
 			} else {
 				updateContacts.Interval = (int)Math.Round(spanms);
 			}
+			updateContacts.Start();
 
 			if(_SelectedAccount == null) {
 				this.SelectedAccount = (accountList.Items.Count == 0 ? null : (UserAccount)accountList.Items[0].Tag);
@@ -365,6 +366,8 @@ namespace Selrefen.Garrilin {
 				accountList.SelectedIndex = index;
 			} else if(accountList.Items.Count > 0) {
 				accountList.SelectedIndex = accountList.Items.Count - 1;
+			} else {
+				_SelectedAccount = null;
 			}
 			if(AccountRemoved != null) {
 				AccountRemoved(this, e);
