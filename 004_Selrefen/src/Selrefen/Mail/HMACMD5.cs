@@ -16,7 +16,7 @@ namespace Selrefen.Mail
 			_bHashing = false;
 			_rgbInner = new byte[64];
 			_rgbOuter = new byte[64];
-			HashSizeValue = 160;
+			HashSizeValue = 128;
 			_hash1 = MD5.Create();
 			_hash2 = MD5.Create();
 
