@@ -254,7 +254,8 @@ namespace Selrefen.ObjectData
 			if (_VideoSize > 0)
 				DataManager.AddToDiskUsage( -_VideoSize );
 
-			ResetSizeOnDisk();
+			_SizeOnDisk = -1;
+			_VideoSize = -1;
 
 			DataManager.AddToDiskUsage( VideoSize );
 		}
@@ -284,7 +285,8 @@ namespace Selrefen.ObjectData
 			if (_ImageSize > 0)
 				DataManager.AddToDiskUsage( -_ImageSize );
 
-			ResetSizeOnDisk();
+			_SizeOnDisk = -1;
+			_ImageSize = -1;
 
 			DataManager.AddToDiskUsage( ImageSize );
 		}
@@ -350,13 +352,6 @@ namespace Selrefen.ObjectData
 					_SizeOnDisk = VideoSize + ImageSize;
 				return _SizeOnDisk;
 			}
-		}
-
-		private void ResetSizeOnDisk()
-		{
-			_SizeOnDisk= -1;
-			_VideoSize = -1;
-			_ImageSize = -1;
 		}
 
 		public Int64 VideoSize
