@@ -371,7 +371,7 @@ namespace Selrefen.ObjectData
             {
                 if (value != this.PublishingFolder)
                 {
-                    _PreviousPublishingFolder = _PublishingFolder;
+                    _PreviousPublishingFolder = this.PublishingFolder;
                     _PublishingFolder = value;
                     MarkDirty();
                 }
@@ -465,7 +465,7 @@ namespace Selrefen.ObjectData
                 return null;
 
             return new ProcessStartInfo(SubstituteLaunchParameters(_LaunchProgramFile, evt),
-                                        SubstituteLaunchParameters(_LaunchProgramParameters, evt)) {WindowStyle = _LaunchProgramState};
+                                        SubstituteLaunchParameters(_LaunchProgramParameters ?? "", evt)) {WindowStyle = _LaunchProgramState};
         }
 
         public bool LaunchProgramAfterEvent
