@@ -495,7 +495,7 @@ namespace Selrefen.ObjectData
 			if(!Directory.Exists(CameraEvent.EventBasePath))
 				return;
 
-			if(start >= _FirstDate && end <= _LastDate.AddDays(1))
+			if(start >= _FirstDate && end <= _LastDate.AddDays(1) && AllDaysLoaded(start, end))
 				return;
 
 			if(start == DateTime.MinValue)
@@ -541,6 +541,17 @@ namespace Selrefen.ObjectData
 					OnLoadEventsEnd(total);
 				}
 			}
+		}
+
+		private bool AllDaysLoaded(DateTime start, DateTime end)
+		{
+			for(DateTime d = start.Date; d < end; d = d.AddDays(1))
+			{
+				if(!_LoadedEvents.ContainsKey(d))
+					return false;
+			}
+
+			return true;
 		}
 
 		private void LoadMissingEvents( Hashtable fileNames, CameraDevice defaultCamera, string path )
@@ -608,7 +619,7 @@ namespace Selrefen.ObjectData
 					remainingDirs++;
 			}
 
-			if ( count == 0 && remainingDirs == 0 )
+			if ( count == 0 && remainingDirs == 0 && !AnyFilesExist( path ) )
 			{
 				// empty directory, get rid of it
 				Directory.Delete( path, true );
