@@ -66,7 +66,7 @@ namespace Garrilin.Tests
 				}
 				CameraEvent e = new CameraEvent(device, start, start.AddSeconds(seconds), name + ".asf", name + ".jpg", new Rectangle(5, 6, 7, 8), false);
 				if (tag != null)
-					e.AddTag(EventTag.FromDescription(tag, false));
+					e.AddTag(EventTag.FromDescription(tag));
 				if (comment != null)
 					e.AddComment(comment);
 			}

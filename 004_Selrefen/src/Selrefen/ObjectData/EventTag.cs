@@ -60,6 +60,9 @@ namespace Selrefen.ObjectData {
 			if ( t != null ) {
 				return t;
 			}
+			if ( !canCreate ) {
+				return null;
+			}
 			return new EventTag( tagDescription, null );
 		}
 		public override string ToString() {
