@@ -328,7 +328,7 @@ namespace Selrefen.ObjectData
   protected override int Compare( SerializableObject obj )
   {
    AccountScheduleSetting other = obj as AccountScheduleSetting;
-   return string.Compare( _Account.Name, other._Account.Name );
+   return string.Compare( _Account == null ? null : _Account.Name, other._Account == null ? null : other._Account.Name );
   }
 
   #endregion
