@@ -44,6 +44,9 @@ namespace SetupPages{
 		/// Clean up any resources being used.
 		/// </summary>
 		protected override void Dispose(bool disposing){
+			if(disposing && components != null){
+				components.Dispose();
+			}
 			base.Dispose( disposing );
 		}
 
