@@ -78,6 +78,10 @@ namespace SetupPages
 		/// </summary>
 		protected override void Dispose( bool disposing )
 		{
+			if( disposing && components != null )
+			{
+				components.Dispose();
+			}
 			base.Dispose( disposing );
 		}
 
