@@ -78,8 +78,8 @@ namespace SetupPages
             if (_Manager != null) _Manager.AddPreviewBox(this, device, true);
             _Camera = device;
 
-            double xFactor = (double)device.Camera.MaskWidth / Width;
-            double yFactor = (double)device.Camera.MaskHeight / Height;
+            double xFactor = (double)Width / device.Camera.MaskWidth;
+            double yFactor = (double)Height / device.Camera.MaskHeight;
             this.Clear();
             foreach (CameraMask mask in device.Camera.MaskItems)
             {
@@ -249,6 +249,7 @@ namespace SetupPages
         {
             if (_Selected == null) return;
             _Shapes.Remove(_Selected);
+            _Selected.Path.Dispose();
             _Selected = null;
             Invalidate();
         }
