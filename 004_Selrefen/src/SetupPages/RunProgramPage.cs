@@ -207,6 +207,11 @@ namespace SetupPages
 
 		protected override void Dispose( bool disposing )
 		{
+			if (disposing)
+			{
+				if (components != null) components.Dispose();
+				if (_ExeIcon != null) _ExeIcon.Dispose();
+			}
 			base.Dispose( disposing );
 		}
 
