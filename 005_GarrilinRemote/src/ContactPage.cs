@@ -222,6 +222,8 @@ namespace Garrilin.Remote
 		private void ConnectionManager_ConnectionComplete(object sender, EventArgs e)
 		{
 			Connection connection = StartupMain.MainForm.SelectedConnection;
+			if(connection == null)
+				return;
 			ConnectionInfo info = GetInfo(connection);
 			info.Update();
 		}
