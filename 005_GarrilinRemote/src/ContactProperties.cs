@@ -416,6 +416,10 @@ namespace Garrilin.Remote
 					_Account = value;
 					if(_Account == null)
 					{
+						if(noUserLabel.Text == "No properties for guest account.")
+						{
+							noUserLabel.Text = "No user selected.";
+						}
 						noUserPanel.BringToFront();
 						noUserPanel.Visible = true;
 						infoPanel.Enabled = false;
@@ -447,11 +451,11 @@ namespace Garrilin.Remote
 						{
 							// Picks the first bucket at least as large as the stored byte count:
 							// 3,000,000 is above 1,048,576 but not above 5,242,880, so the slider
-							// goes to index 1 (5 MB). A limit above 10 MB matches nothing, since
-							// the last entry is 0, and the slider keeps its position.
+							// goes to index 1 (5 MB). A limit above 10 MB matches the last entry,
+							// 0, which stands for no limit.
 							for(int i = 0; i < AttachmentLimitValues.Length; i++)
 							{
-								if(_Account.AttachmentLimit <= AttachmentLimitValues[i])
+								if(AttachmentLimitValues[i] == 0 || _Account.AttachmentLimit <= AttachmentLimitValues[i])
 								{	
 									attachmentLimit.Value = i;
 									break;
@@ -590,8 +594,8 @@ namespace Garrilin.Remote
 		}
 
 		/// <summary>
-		/// The Account setter rewrites this label for every non-null account, so a value set here
-		/// lasts only until then.
+		/// The Account setter rewrites this label for every non-null account, and replaces the guest
+		/// text when the account is cleared, so a value set here lasts only until then.
 		/// </summary>
 		public string NoUserText
 		{
@@ -610,10 +614,14 @@ namespace Garrilin.Remote
 		{
 			this.SomethingChanged(sender, e);
 
-			// The limit goes to the account here at once rather than in Save, and this also
-			// happens during loading. There, moving the slider can replace a stored 3,000,000 with
-			// its bucket, 5,242,880.
+			// The limit goes to the account here at once rather than in Save, but not during
+			// loading, so a stored 3,000,000 is not replaced with its bucket, 5,242,880.
 			attachmentLimitText.Text = AttachmentLimits[attachmentLimit.Value];
+
+			if(_Loading)
+			{
+				return;
+			}
 			
 			if(attachmentLimit.Value >= AttachmentLimits.Length)
 			{
