@@ -140,7 +140,8 @@ namespace Garrilin.Remote
 				if(value != _IndicateSchedule)
 				{
 					_IndicateSchedule = value;
-					UpdateItem(Selected);
+					foreach(GelItem item in Items)
+						UpdateItem(item);
 					Invalidate();
 				}
 			}
