@@ -77,6 +77,8 @@ namespace Garrilin.Remote
 				cm.CameraFrameReceived -= new CameraFrameEventHandler(ConnectionManager_CameraFrameReceived);
 				cm.CameraInformationReceived -= new CameraInformationEventHandler( this.ConnectionManager_CameraInformationReceived );
 				cm.ConnectionRemoved -= new EventHandler(ConnectionManager_ConnectionRemoved);
+				cm.ConnectionFailed -= new EventHandler( ConnectionManager_ConnectionFailed );
+				cm.StatusChanged -= new EventHandler( ConnectionManager_StatusChanged );
 
 				if ( components != null )
 				{
@@ -264,7 +266,7 @@ namespace Garrilin.Remote
 			}
 
 			if ( first == null
-			|| !getFrame.Enabled )
+			|| ( !getFrame.Enabled && !Visible ) )
 			{
 				return;
 			}
@@ -422,6 +424,10 @@ namespace Garrilin.Remote
 			if ( e.LocalTime == DateTime.MinValue
 			|| e.Frame == null )
 			{
+				if ( e.Frame != null )
+				{
+					e.Frame.Dispose();
+				}
 				// Certain camera states are valid reasons for
 				// no frame to have been set.
 				if ( e.Camera.State == CameraConnectionState.Disconnected
