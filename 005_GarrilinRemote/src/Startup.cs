@@ -97,6 +97,7 @@ namespace Garrilin.Remote
 			{
 				using (Log log = Log.Open("Errors"))
 					log.WriteLine("Startup failed: {0}", ex.ToString());
+				throw;
 			}
 		}
 
