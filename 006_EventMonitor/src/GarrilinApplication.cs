@@ -34,11 +34,13 @@ namespace EventMonitor
 						                                         , out _ThisInstance)) {
 					if(mode == StartupMode.Kill) {
 						if(lastProcId != 0) {
-							WaitResult result = Api.WaitForSingleObject(new IntPtr(lastProcId), 5000);
+							IntPtr lastProc = Api.OpenProcess(Consts.SYNCHRONIZE | Consts.PROCESS_TERMINATE, false, lastProcId);
+							WaitResult result = Api.WaitForSingleObject(lastProc, 5000);
 
 							if(result != WaitResult.Signaled && result != WaitResult.Failed) {
-								Api.TerminateProcess(new IntPtr(lastProcId), 0);
+								Api.TerminateProcess(lastProc, 0);
 							}
+							Api.CloseHandle(lastProc);
 						}
 					}
 				}

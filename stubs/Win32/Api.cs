@@ -703,16 +703,29 @@ namespace Win32
 		}
 
 		/// <summary>
-		/// Waits for the process with the given id to end, up to the time given. Mono's WaitForExit
+		/// Opens the process with the given id. Here a process's handle is its id, which the calls below take.
+		/// </summary>
+		public static IntPtr OpenProcess(int access, bool inheritHandle, int processId)
+		{
+			return new IntPtr(processId);
+		}
+
+		public static bool CloseHandle(IntPtr handle)
+		{
+			return true;
+		}
+
+		/// <summary>
+		/// Waits for the process with the given handle to end, up to the time given. Mono's WaitForExit
 		/// returns at once for a process it did not start, so HasExited is looked at until then.
 		/// </summary>
-		public static WaitResult WaitForSingleObject(IntPtr processId, int milliseconds)
+		public static WaitResult WaitForSingleObject(IntPtr process, int milliseconds)
 		{
 			try
 			{
-				using (Process process = Process.GetProcessById(processId.ToInt32()))
+				using (Process running = Process.GetProcessById(process.ToInt32()))
 				{
-					for (int waited = 0; !process.HasExited; waited += 100)
+					for (int waited = 0; !running.HasExited; waited += 100)
 					{
 						if (waited >= milliseconds)
 							return WaitResult.Timeout;
@@ -728,14 +741,14 @@ namespace Win32
 		}
 
 		/// <summary>
-		/// Ends the process with the given id.
+		/// Ends the process with the given handle.
 		/// </summary>
-		public static bool TerminateProcess(IntPtr processId, uint exitCode)
+		public static bool TerminateProcess(IntPtr process, uint exitCode)
 		{
 			try
 			{
-				using (Process process = Process.GetProcessById(processId.ToInt32()))
-					process.Kill();
+				using (Process running = Process.GetProcessById(process.ToInt32()))
+					running.Kill();
 				return true;
 			}
 			catch (SystemException)
