@@ -195,6 +195,29 @@ namespace Garrilin.Tests
 		}
 
 		[Fact]
+		public void ListViewTakesRowsInsertedThroughItsListInterfaceOrPutInPlaceOfAnother()
+		{
+			CustomListView list = NewList("a", "b", "c", "d");
+			using (Form form = NewForm(list))
+			{
+				ListItem y = new ListItem();
+				y.Text = "y";
+				((IList)list.Items).Insert(2, y);
+				// With no sort column, a resort keeps every row in its place.
+				list.Items.BeginUpdate();
+				list.Items.EndUpdate();
+				Assert.Equal("a,b,y,c,d", Order(list));
+
+				ListItem z = new ListItem();
+				z.Text = "z";
+				list.Items[1] = z;
+				z.Selected = true;
+				Assert.Equal("a,z,y,c,d", Order(list));
+				Assert.Same(z, list.SelectedItems[0]);
+			}
+		}
+
+		[Fact]
 		public void ListViewMovesTheFocusToAnotherSelectedRowWhenTheFocusedOneIsRemoved()
 		{
 			CustomListView list = NewList("a", "b", "c", "d");
@@ -297,6 +320,13 @@ namespace Garrilin.Tests
 				next.PerformClick();
 				Assert.Equal(1, finished);
 				Assert.Same(pages[2], wizard.ActivePage);
+
+				// A page leaves through the collection or through its panel.
+				wizard.Pages.Remove(pages[0]);
+				pages[1].Parent.Controls.Remove(pages[1]);
+				Assert.Equal(1, wizard.Pages.Count);
+				Assert.Null(pages[0].Parent);
+				Assert.Null(pages[1].Wizard);
 			}
 		}
 	}

@@ -206,10 +206,12 @@ namespace Garrilin.Tests
 		}
 
 		// Debian's python3-aiosmtpd, with the handler in tests/data, on 127.0.0.1.
-		internal static Process StartMailServer(string folder, int port)
+		internal static Process StartMailServer(string folder, int port, string user = null)
 		{
 			string python = File.Exists("/usr/bin/python3") ? "/usr/bin/python3" : "python3";
-			ProcessStartInfo info = new ProcessStartInfo(python, "-m aiosmtpd -n -l 127.0.0.1:" + port + " -c mailsink.Handler \"" + folder + "\"");
+			string arguments = user == null ? "-m aiosmtpd -n -l 127.0.0.1:" + port + " -c mailsink.Handler \"" + folder + "\""
+				: "-m mailsink \"" + folder + "\" " + port + " " + user + " secret";
+			ProcessStartInfo info = new ProcessStartInfo(python, arguments);
 			info.UseShellExecute = false;
 			info.EnvironmentVariables["PYTHONPATH"] = ErrorReportTests.RepoPath("tests/data");
 			Process server = Process.Start(info);
@@ -223,12 +225,15 @@ namespace Garrilin.Tests
 			server.WaitForExit();
 		}
 
-		static MailSentEventArgs Send(Mail mail, int port)
+		static MailSentEventArgs Send(Mail mail, int port, string user = null)
 		{
 			MailSentEventArgs result = null;
 			ManualResetEvent sent = new ManualResetEvent(false);
 			mail.MailSent += delegate(object sender, MailSentEventArgs e) { result = e; sent.Set(); };
-			mail.BeginSend("127.0.0.1", port);
+			if (user == null)
+				mail.BeginSend("127.0.0.1", port);
+			else
+				mail.BeginSend("127.0.0.1", port, user, "secret");
 			Assert.True(sent.WaitOne(20000), "MailSent was not raised");
 			return result;
 		}
@@ -265,6 +270,23 @@ namespace Garrilin.Tests
 				Assert.True(result.Successful, result.Message);
 				Assert.Equal("Motion at the porch\nPorch detected motion.\nSee the picture.", Received(folder));
 				Assert.Equal(bytes, File.ReadAllBytes(Path.Combine(folder, "Porch.jpg")));
+			}
+			finally
+			{
+				Stop(server);
+			}
+		}
+
+		[Fact]
+		public void MailLogsInToAServerThatOffersOnlyPlainAuthentication()
+		{
+			string folder = Path.GetDirectoryName(ObjectStoreTests.TempPath("x"));
+			Process server = StartMailServer(folder, 8829, "ann");
+			try
+			{
+				MailSentEventArgs result = Send(NewMail("ann@example.com", "Hello"), 8829, "ann");
+				Assert.True(result.Successful, result.Message);
+				Assert.Equal("Motion at the porch\nHello", Received(folder));
 			}
 			finally
 			{

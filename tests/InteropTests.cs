@@ -81,6 +81,19 @@ namespace Garrilin.Tests
 			foreach (string name in names)
 				Assert.Equal(File.ReadAllBytes(Path.Combine(root, name)), File.ReadAllBytes(Path.Combine(destination, name)));
 
+			// An empty destination is the current folder.
+			string current = Environment.CurrentDirectory;
+			Environment.CurrentDirectory = Path.GetDirectoryName(ObjectStoreTests.TempPath("x"));
+			try
+			{
+				Assert.Equal(names.Length, FileArchive.Read(archiveFile, "").FileCount);
+				Assert.True(File.Exists(Path.Combine(Environment.CurrentDirectory, names[2])));
+			}
+			finally
+			{
+				Environment.CurrentDirectory = current;
+			}
+
 			string other = ObjectStoreTests.TempPath("other.bin");
 			File.WriteAllBytes(other, RandomBytes(5000, 9));
 			Assert.False(FileArchive.CanRead(other));

@@ -84,6 +84,31 @@ namespace Garrilin.Tests
 		}
 
 		[Fact]
+		public void RemoteDisconnectedByTheUserDoesNotRetryTheAttemptThatFailedMeanwhile()
+		{
+			RemoteStartup remote = null;
+			try
+			{
+				remote = StartRemote();
+				// No Garrilin runs, so the attempt fails; its failure is still queued when the user disconnects.
+				Connection connection = AddServer(remote, "RemoteAnn", "ann pass", true);
+				Assert.True(SocketTests.WaitUntil(() => connection.State == ConnectionState.Authenticating), connection.Status);
+				// The second one's address is found while the user disconnects it.
+				Connection looking = AddServer(remote, "RemoteBob", "bob pass", true);
+				System.Threading.Thread.Sleep(1000);
+				connection.Disconnect();
+				looking.Disconnect();
+				SocketTests.WaitUntil(() => connection.State != ConnectionState.ManualDisconnect || looking.State != ConnectionState.ManualDisconnect, 12);
+				Assert.Equal(ConnectionState.ManualDisconnect, connection.State);
+				Assert.Equal(ConnectionState.ManualDisconnect, looking.State);
+			}
+			finally
+			{
+				Stop(remote, null);
+			}
+		}
+
+		[Fact]
 		public void RecordedEventReachesRemoteWhichGetsItsVideoMailedOnRequest()
 		{
 			string folder = Path.GetDirectoryName(ObjectStoreTests.TempPath("x"));

@@ -162,6 +162,11 @@ namespace Garrilin.Tests
 				// The server accepts a new socket within a second of its connection.
 				Thread.Sleep(1500);
 				string clientKey = ServerConnection.RandomKey();
+				// Session keys are random throughout, so 300 of them do not repeat.
+				Hashtable keys = new Hashtable();
+				for (int i = 0; i < 300; i++)
+					keys[ServerConnection.RandomKey()] = true;
+				Assert.Equal(300, keys.Count);
 				byte[] hello = new SecureDataMessageContents(clientKey).GetBytes("Selrefen, LLC");
 				stream.Write(hello, 0, 6);
 				Thread.Sleep(300);

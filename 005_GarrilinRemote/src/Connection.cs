@@ -3,9 +3,10 @@
  * StatusChanged as a state plus a readable status line. NextConnectionState drives a cycle:
  * resolve the host by DNS, pick an IPv4 address, log in with the stored encrypted password, and on
  * success request cameras, cell providers and contact info. Failures set the Error state and, when
- * AutoReconnect is on, arm a timer that later restarts the cycle. Callbacks from the DNS lookup
- * are marshalled back to the control's thread with BeginInvoke. Incoming data messages keep a
- * camera table keyed by ID and are forwarded to the owner.
+ * AutoReconnect is on and the user has not disconnected, arm a timer that later restarts the
+ * cycle. Callbacks from the DNS lookup are marshalled back to the control's thread with
+ * BeginInvoke. Incoming data messages keep a camera table keyed by ID and are forwarded to the
+ * owner.
  */
 using System;
 using System.Collections;
@@ -269,6 +270,9 @@ namespace Garrilin.Remote
 		private void ServerNotFound()
 		{
 			_Owner.OnConnectionFailed(this, EventArgs.Empty);
+			// A lookup that ends after a deliberate disconnect leaves it as it is.
+			if(_State == ConnectionState.ManualDisconnect)
+				return;
 			UpdateStatus(ConnectionState.Error, "Could not connect to Garrilin on {0}.\r\nEnsure you can connect to the internet before retrying.", _Host);
 
 			_ConnectionTimer.Enabled = _AutoReconnect;
@@ -291,6 +295,8 @@ namespace Garrilin.Remote
 
 		private void ServerFound(IPAddress server)
 		{
+			if(_State == ConnectionState.ManualDisconnect)
+				return;
 			try
 			{
 				if(server == null)
@@ -353,6 +359,7 @@ namespace Garrilin.Remote
 
 		protected override void Dispose(bool disposing)
 		{
+			_ConnectionTimer.Dispose();
 			_Connection.Dispose();
 			base.Dispose(disposing);
 		}
@@ -404,11 +411,12 @@ namespace Garrilin.Remote
 		{
 			_Owner.OnConnectionFailed(this, EventArgs.Empty);
 			// A failure after a deliberate or already reported disconnect keeps its existing
-			// status; the server's own reason is shown only when the error came from the server.
+			// status, and after a deliberate one no retry follows; the server's own reason is shown
+			// only when the error came from the server.
 			if(_State != ConnectionState.Disconnected && _State != ConnectionState.ManualDisconnect)
 				UpdateStatus(ConnectionState.Error, "Could not connect to Garrilin on {0}.\r\n{1}", _Host, e.GarrilinError ? e.Reason : "The Garrilin server may be firewalled or shut down.");
 
-			_ConnectionTimer.Enabled = _AutoReconnect;
+			_ConnectionTimer.Enabled = _AutoReconnect && _State != ConnectionState.ManualDisconnect;
 		}
 
 		private void OnMessageReceived(object sender, MessageReceivedEventArgs e)

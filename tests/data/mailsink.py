@@ -30,3 +30,16 @@ class Handler:
         with open(os.path.join(self.folder, 'received.txt'), 'a') as f:
             f.write('%s|%s|%s\n' % (','.join(envelope.rcpt_tos), msg['Subject'], ','.join(names)))
         return '250 Message accepted'
+
+# With a user: python3 mailsink.py FOLDER PORT USER PASSWORD serves 127.0.0.1:PORT offering only
+# AUTH PLAIN, which succeeds for that user with that password.
+if __name__ == '__main__':
+    import sys, threading
+    from aiosmtpd.controller import Controller
+    from aiosmtpd.smtp import AuthResult
+    folder, port, user, password = sys.argv[1:5]
+    def check(server, session, envelope, mechanism, data):
+        return AuthResult(success=(data.login, data.password) == (user.encode(), password.encode()))
+    Controller(Handler(folder), hostname='127.0.0.1', port=int(port), authenticator=check, auth_require_tls=False,
+               auth_exclude_mechanism=['LOGIN']).start()
+    threading.Event().wait()

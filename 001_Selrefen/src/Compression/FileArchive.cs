@@ -269,7 +269,7 @@ namespace Selrefen.Compression
 							bool insideRoot = Path.GetFullPath(fileName).StartsWith(rootFullPath, StringComparison.OrdinalIgnoreCase);
 							if (insideRoot)
 							{
-								Directory.CreateDirectory(Path.GetDirectoryName(fileName));
+								Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(fileName)));
 								fa._Files.Add(fileName);
 							}
 							using (System.IO.Stream fo = insideRoot ? (System.IO.Stream)System.IO.File.Create(fileName) : System.IO.Stream.Null)

@@ -106,6 +106,7 @@ namespace Selrefen.Controls {
 					oldItem.SetOwner(null);
 					oldItem.Order = -1;
 				}
+				value.SetOwner(this);
 				InnerList[index] = value;
 				value.Order = index;
 				ItemChanged(value);
@@ -139,12 +140,12 @@ namespace Selrefen.Controls {
 
 		/// <summary>
 		/// Handles rows inserted through CollectionBase's IList members rather than through Insert
-		/// above.
+		/// above, once the row is in the list.
 		/// </summary>
-		protected override void OnInsert(int index, object value) {
+		protected override void OnInsertComplete(int index, object value) {
 			ListItem item = (ListItem)value;
 			item.SetOwner(this);
-			base.OnInsert(index, item);
+			base.OnInsertComplete(index, item);
 			for (int i = index; i < InnerList.Count; i++) {
 				this[i].Order = i;
 			}

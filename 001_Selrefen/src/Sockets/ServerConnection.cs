@@ -154,7 +154,13 @@ namespace Selrefen.Sockets {
 
 		private void EndReverseLookup(IAsyncResult result) {
 			ReverseLookupEventHandler onLookup = (ReverseLookupEventHandler)result.AsyncState;
-			IPHostEntry host = Dns.EndGetHostEntry(result);
+			IPHostEntry host;
+			try {
+				host = Dns.EndGetHostEntry(result);
+			}
+			catch (SocketException) {
+				return;	// an address without a reverse entry keeps no cached name
+			}
 			foreach (IPAddress address in host.AddressList) {
 				_HostEntryByIP[address] = host;
 			}
@@ -163,14 +169,13 @@ namespace Selrefen.Sockets {
 		}
 
 		public static string RandomKey() {
-			byte[] randomByte = new byte[1];
-			using (RandomNumberGenerator rng = RandomNumberGenerator.Create()) {
-				rng.GetBytes(randomByte);
-			}
 			byte[] encodedKey = Encoding.ASCII.GetBytes("aEbNcJdOeIfNg,hLiLjCkRlOmCnKoSp");
-			byte key = (byte)(randomByte[0] % 255);
+			byte[] randomBytes = new byte[encodedKey.Length];
+			using (RandomNumberGenerator rng = RandomNumberGenerator.Create()) {
+				rng.GetBytes(randomBytes);
+			}
 			for (int i = 0; i < encodedKey.Length; ++i) {
-				encodedKey[i] = (byte)((encodedKey[i] + key) % 255);
+				encodedKey[i] = (byte)((encodedKey[i] + randomBytes[i]) % 255);
 			}
 			return Convert.ToBase64String(encodedKey);
 		}

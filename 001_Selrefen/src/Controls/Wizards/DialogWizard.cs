@@ -531,8 +531,8 @@ namespace Selrefen.Controls.Wizards {
 
 		public void Remove(Page page) {
 			if (Contains(page)) {
-				_Owner.RemovePage(page);
 				InnerList.Remove(page);
+				_Owner.RemovePage(page);
 			}
 		}
 

@@ -578,8 +578,7 @@ namespace Selrefen.Mail
 									else if ((auth & AuthenticationType.Plain) == AuthenticationType.Plain)
 									{
 										SocketSend(log, sr, sw, "AUTH PLAIN");
-										SocketSend(log, sr, sw, mail._Username);
-										authResponse = SocketSend(log, sr, sw, mail._Password, true);
+										authResponse = SocketSend(log, sr, sw, Convert.ToBase64String(Encoding.ASCII.GetBytes("\0" + mail._Username + "\0" + mail._Password)), true);
 									}
 
 									string code = authResponse.Length >= 3 ? authResponse.Substring(0, 3) : "";
